@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using Rhino.FileIO;
+using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
+
+namespace MitaRex.Meshes
+{
+    public sealed class MeshUtils : NorvirenBase
+    {
+        public MeshUtils(NorvirenFeatures featureId) : base(featureId)
+        { }
+
+        public Polyline[] MeshContour(Mesh mesh, Point3d basept, Point3d endpt, double ZLayer)
+        {
+            // Get Time
+            DateTime start = DateTime.Now;
+
+            // Check if the feature is enabled
+            Check();
+
+            // Create Plane Array
+            List<Plane> planeArray = new List<Plane>();
+            Plane plane1 = Plane.WorldXY;
+
+            // Create the planes
+            int numberOfPlanes = (int)((endpt.Z - basept.Z) / ZLayer);
+            for (int plano = 0; plano < numberOfPlanes; plano++)
+            {
+                Plane plane = new Plane(plane1);
+                plane.Origin = new Point3d(plane.Origin.X, plane.Origin.Y, plane.Origin.Z + plano * ZLayer);
+                planeArray.Add(plane);
+            }
+
+            // Create Polyline "Contour"
+            Polyline[] contour = Intersection.MeshPlane(mesh, planeArray);
+
+            TimeSpan duration = DateTime.Now - start;
+            Rhino.RhinoApp.WriteLine(string.Format("Analisys elapsed time: {0}' {1}\"", duration.Minutes, duration.Seconds));
+            return contour;
+        }
+    }
+}

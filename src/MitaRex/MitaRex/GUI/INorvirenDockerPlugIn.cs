@@ -1,0 +1,9 @@
+using System;
+
+namespace MitaRex.GUI
+{
+    public interface INorvirenDockerPlugIn
+    {
+        Guid BarId { get; }
+    }
+}
