@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Rhino.FileIO;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 

@@ -172,7 +172,7 @@ namespace MitaRex.Helpers
             List<GeometryBase> GRS = new List<GeometryBase>();
             for (int i = 0; i < go.ObjectCount; i++)
             {
-                RhinoObject robj = go.Object(i);
+                ObjRef robj = go.Object(i);
 
                 GRS.Add(robj.Geometry());
 

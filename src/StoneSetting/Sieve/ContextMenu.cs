@@ -1,5 +1,4 @@
 using Rhino.UI;
-using Rhino.UI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -5,7 +5,6 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
-using Rhino.Render;
 using Rhino.UI;
 using S3D.Translations.Lib.Resources;
 using MitaRex.Geometry;

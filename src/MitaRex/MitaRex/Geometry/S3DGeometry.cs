@@ -1,7 +1,6 @@
 using Rhino;
 using Rhino.Geometry;
 using Rhino.Input.Custom;
-using Rhino.Render;
 using System;
 using System.Collections.Generic;
 using System.Linq;

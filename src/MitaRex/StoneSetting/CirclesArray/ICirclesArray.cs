@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using static Gma.System.MouseKeyHook.Hook;
 using Rhino.Commands;
 using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
 using System.Collections;
 using System.IO.Compression;
 using Rhino.Input.Custom;
@@ -559,7 +560,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                 for (int i = 0; i < lstpt.Count; i++)
                 {
                     //**** calcolo vettore normale***      
-                    ptnormal = FindNormal(brep, lstpt[i], crv);
+                    ptnormal = ismesh ? drawcircle(lstpt[i], 1).Normal : FindNormal(brep, lstpt[i], crv);
 
                     //*** fine calcolo vettore normale***
                     Plane pn = new Plane(lstpt[i], ptnormal);

@@ -1,6 +1,5 @@
 using Rhino;
 using Rhino.Commands;
-using Rhino.FileIO;
 using Rhino.Geometry;
 using Rhino.Display;
 using Rhino.DocObjects;
@@ -228,7 +227,7 @@ namespace MitaRex.StoneSetting.Sieve
                     if (!string.IsNullOrWhiteSpace(getString))
                         RhinoApp.RunScript(getString, true);
 
-                    else if (result == Result.Success)
+                    else
                     {
                         break;
                     }

@@ -80,7 +80,7 @@ namespace S3D_Sieve
                 if (e.ColumnIndex == 1)
                 {
                     decimal dm = (decimal)this.dataGridView1.Rows[e.RowIndex].Cells[1].Value;
-                    SieveCategory sc = this.Sieve.Sieve(dm);
+                    SieveRow sc = this.Sieve.Sieve(dm);
                     CurrDiam = sc.Diameter;
                 }
             }
