@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Input;
@@ -7,6 +8,8 @@ using Rhino.PlugIns;
 using MitaRex;
 using MitaRex.StoneSetting.Sieve;
 using S3D_Sieve;
+
+[assembly: Guid("0f5c2e1a-7b3d-4c69-8e2f-1a9d4b6c3e70")]
 
 namespace MitaRexExample
 {

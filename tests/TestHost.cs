@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Rhino.Commands;
 using Rhino.Input;
 using Xunit;
@@ -28,6 +32,29 @@ namespace MitaRex.Tests
             var output = new StringWriter();
             Console.SetOut(output);
             return output;
+        }
+
+        /// <summary>
+        /// Runs an action that opens modal message boxes; closes each one and returns their texts.
+        /// </summary>
+        public static List<string> ClosingMessageBoxes(Action action)
+        {
+            var texts = new List<string>();
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        FieldInfo field = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                        texts.Add(field?.GetValue(form) as string ?? form.Text);
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return texts;
         }
     }
 }

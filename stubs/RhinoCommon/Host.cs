@@ -223,6 +223,12 @@ namespace Rhino.PlugIns
         /// <summary>Settings of the plug-in.</summary>
         public PersistentSettings Settings { get; } = new PersistentSettings();
 
+        /// <summary>The loaded plug-in with an id, or null.</summary>
+        public static PlugIn Find(Guid plugInId)
+        {
+            return Loaded.Values.FirstOrDefault(p => p.Id == plugInId);
+        }
+
         /// <summary>Called once when the plug-in is loaded.</summary>
         protected virtual LoadReturnCode OnLoad(ref string errorMessage)
         {
