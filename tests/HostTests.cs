@@ -138,7 +138,7 @@ namespace MitaRex.Tests
             LoadTestPlugIn();
             OldRhinoCommand.Ran = false;
 
-            List<string> messages = TestHost.ClosingMessageBoxes(() => RhinoApp.RunScript("OldRhinoCommand", false));
+            List<string> messages = TestHost.Modal(() => RhinoApp.RunScript("OldRhinoCommand", false));
 
             Assert.False(OldRhinoCommand.Ran);
             Assert.Contains(messages, m => m.Contains("This version is ONLY for Rhino 6"));

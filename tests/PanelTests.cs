@@ -83,37 +83,6 @@ namespace MitaRex.Tests
             return table;
         }
 
-        /// <summary>Runs a call; a timer on this thread gives each modal window to answer (default: close); returns their messages.</summary>
-        private static List<string> Modal(Action call, Action<Form> answer = null)
-        {
-            var seen = new List<string>();
-            var done = new HashSet<Form>();
-            Exception error = null;
-            using (var timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && done.Add(f)).ToList())
-                    {
-                        // Mono's message box keeps its message in this field.
-                        seen.Add(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text);
-                        try
-                        {
-                            (answer ?? (f => f.Close()))(form);
-                        }
-                        catch (Exception ex)
-                        {
-                            error = ex;
-                            form.Close();
-                        }
-                    }
-                };
-                timer.Start();
-                call();
-            }
-            return error == null ? seen : throw error;
-        }
-
         private static string[] Grid(Control panel, int row)
         {
             return panel.Controls.OfType<DataGridView>().Single().Rows[row].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)).ToArray();
@@ -170,7 +139,7 @@ namespace MitaRex.Tests
 
             public void Close()
             {
-                Controls.RemoveByKey("label1");
+                Controls.RemoveByKey("textBox1");
             }
 
             public string[] Listed => Languages.Items.Cast<object>().Select(i => i.ToString()).OrderBy(n => n).ToArray();
@@ -208,7 +177,7 @@ namespace MitaRex.Tests
             string path = Temp(".xls");
 
             TestHost.Type(path);
-            Assert.Equal(new[] { "The table is empty" }, Modal(new ctrSieveBase(sieve, new SieveTable(functions)).Export));
+            Assert.Equal(new[] { "The table is empty" }, TestHost.Modal(new ctrSieveBase(sieve, new SieveTable(functions)).Export));
             TestHost.Type("");
             new ctrSieveBase(sieve, Stones((sieve[1.0m], 1))).Export();
 
@@ -233,9 +202,9 @@ namespace MitaRex.Tests
             var panel = new ctrSieveBase(sieve, Stones((sieve[1.0m], 2), (sieve[1.5m], 1)));
             string gold = Temp("Gold.sieve", "\"1.0\";\"0.006\";\"Round\";\"-65536\";\"50\"", "\"1.4\";\"0.012\";\"Oval\";\"-16776961\";\"30\"");
 
-            Modal(panel.LoadSieve, dialog => dialog.CancelButton.PerformClick());
+            TestHost.Modal(panel.LoadSieve, dialog => dialog.CancelButton.PerformClick());
             Assert.Equal("Sieve_default", panel.GetSieveFileName());
-            Modal(panel.LoadSieve, dialog =>
+            TestHost.Modal(panel.LoadSieve, dialog =>
             {
                 dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = gold;
                 dialog.AcceptButton.PerformClick();
@@ -272,13 +241,13 @@ namespace MitaRex.Tests
             EnglishAndItalian();
             var first = new LangPanel(plugIn);
 
-            Assert.Equal(new[] { Restart }, Modal(() => first.Languages.Text = "Italiano"));
+            Assert.Equal(new[] { Restart }, TestHost.Modal(() => first.Languages.Text = "Italiano"));
             first.Close();
 
             var panel = new LangPanel(plugIn);
             Assert.Equal("Italiano", panel.Languages.Text);
             Assert.Equal("Ricorda", panel.Check.Text);
-            Assert.Equal(new[] { "Riavvia il plug-in." }, Modal(() => panel.Languages.Text = "English"));
+            Assert.Equal(new[] { "Riavvia il plug-in." }, TestHost.Modal(() => panel.Languages.Text = "English"));
         }
 
         [Fact]

@@ -34,27 +34,35 @@ namespace MitaRex.Tests
             return output;
         }
 
-        /// <summary>
-        /// Runs an action that opens modal message boxes; closes each one and returns their texts.
-        /// </summary>
-        public static List<string> ClosingMessageBoxes(Action action)
+        /// <summary>Runs a call; a timer on this thread gives each modal window to answer (default: close); returns their messages.</summary>
+        public static List<string> Modal(Action call, Action<Form> answer = null)
         {
-            var texts = new List<string>();
+            var seen = new List<string>();
+            var done = new HashSet<Form>();
+            Exception error = null;
             using (var timer = new Timer { Interval = 50 })
             {
-                timer.Tick += (sender, e) =>
+                timer.Tick += (s, e) =>
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && done.Add(f)).ToList())
                     {
-                        FieldInfo field = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                        texts.Add(field?.GetValue(form) as string ?? form.Text);
-                        form.Close();
+                        // Mono's message box keeps its message in this field.
+                        seen.Add(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text);
+                        try
+                        {
+                            (answer ?? (f => f.Close()))(form);
+                        }
+                        catch (Exception ex)
+                        {
+                            error = ex;
+                            form.Close();
+                        }
                     }
                 };
                 timer.Start();
-                action();
+                call();
             }
-            return texts;
+            return error == null ? seen : throw error;
         }
     }
 }

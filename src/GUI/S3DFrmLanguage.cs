@@ -176,6 +176,7 @@ namespace MitaRex.GUI
 
         protected override void OnControlRemoved(ControlEventArgs e)
         {
+            _SetControlValue(e.Control);
             _SetControlValue(this);
             base.OnControlRemoved(e);
         }
