@@ -153,7 +153,7 @@ namespace Rhino.Geometry
             return T[T.Count - 1];
         }
 
-        /// <summary>Divides the curve into segments of equal length.</summary>
+        /// <summary>Divides the curve into segments of equal length; includeEnds keeps the start point (a closed curve's end is its start).</summary>
         public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points)
         {
             points = null;
@@ -164,12 +164,8 @@ namespace Rhino.Geometry
             double length = GetLength();
             var parameters = new List<double>();
             int last = IsClosed ? segmentCount - 1 : segmentCount;
-            for (int i = 0; i <= last; i++)
+            for (int i = includeEnds ? 0 : 1; i <= last; i++)
             {
-                if (!includeEnds && (i == 0 || i == segmentCount))
-                {
-                    continue;
-                }
                 parameters.Add(ParameterAtLength(length * i / segmentCount));
             }
             points = parameters.Select(PointAt).ToArray();
@@ -249,11 +245,16 @@ namespace Rhino.Geometry
             return piece;
         }
 
-        /// <summary>Reverses the direction; the domain becomes its negative.</summary>
+        /// <summary>Reverses the direction; the domain becomes its negative (a circle's normal turns over).</summary>
         public bool Reverse()
         {
             P.Reverse();
             T = T.Select(x => -x).Reverse().ToList();
+            if (KeptCircle.HasValue)
+            {
+                Circle circle = KeptCircle.Value;
+                KeptCircle = new Circle(new Plane(circle.Center, circle.Plane.XAxis, -circle.Plane.YAxis), circle.Radius);
+            }
             return true;
         }
 
@@ -423,24 +424,24 @@ namespace Rhino.Geometry
         {
         }
 
-        /// <summary>Appends a curve; its domain follows the end of this one.</summary>
+        /// <summary>Appends a curve, its start moved to the end of this one; its domain follows. Fails when this is closed, or the curve is and this is not empty.</summary>
         public bool Append(Curve curve)
         {
-            if (curve == null || curve.P.Count == 0)
+            if (curve == null || curve.P.Count < 2 || IsClosed || (P.Count > 0 && curve.IsClosed))
             {
                 return false;
             }
-            double offset = T.Count == 0 ? 0 : T[T.Count - 1];
-            for (int i = 0; i < curve.P.Count; i++)
+            double offset = T.Count == 0 ? curve.T[0] : T[T.Count - 1];
+            if (P.Count == 0)
             {
-                if (P.Count > 0 && P[P.Count - 1].DistanceTo(curve.P[i]) <= RhinoMath.ZeroTolerance)
-                {
-                    continue;
-                }
-                double step = i == 0 ? (P.Count == 0 ? 0 : P[P.Count - 1].DistanceTo(curve.P[0])) : curve.T[i] - curve.T[i - 1];
-                offset += step;
+                P.Add(curve.P[0]);
+                T.Add(offset);
+            }
+            for (int i = 1; i < curve.P.Count; i++)
+            {
+                offset += curve.T[i] - curve.T[i - 1];
                 P.Add(curve.P[i]);
-                T.Add(P.Count == 1 ? 0 : offset);
+                T.Add(offset);
             }
             return true;
         }
