@@ -153,7 +153,7 @@ namespace Rhino.Geometry
             return T[T.Count - 1];
         }
 
-        /// <summary>Divides the curve into segments of equal length; includeEnds keeps the start point (a closed curve's end is its start).</summary>
+        /// <summary>Divides the curve into segments of equal length; includeEnds keeps the start and end points (a closed curve's end is its start).</summary>
         public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points)
         {
             points = null;
@@ -163,7 +163,7 @@ namespace Rhino.Geometry
             }
             double length = GetLength();
             var parameters = new List<double>();
-            int last = IsClosed ? segmentCount - 1 : segmentCount;
+            int last = IsClosed || !includeEnds ? segmentCount - 1 : segmentCount;
             for (int i = includeEnds ? 0 : 1; i <= last; i++)
             {
                 parameters.Add(ParameterAtLength(length * i / segmentCount));

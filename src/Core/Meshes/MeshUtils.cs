@@ -27,7 +27,7 @@ namespace MitaRex.Meshes
             for (int plano = 0; plano < numberOfPlanes; plano++)
             {
                 Plane plane = new Plane(plane1);
-                plane.Origin = new Point3d(plane.Origin.X, plane.Origin.Y, plane.Origin.Z + plano * ZLayer);
+                plane.Origin = new Point3d(plane.Origin.X, plane.Origin.Y, basept.Z + plano * ZLayer);
                 planeArray.Add(plane);
             }
 

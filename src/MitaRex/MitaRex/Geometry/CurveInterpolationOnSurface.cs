@@ -373,7 +373,6 @@ namespace MitaRex.Geometry
                     if ((curveOnSurface != null && _PointsOnSurface.Count > 2 && CloseOnExit) & first)
                     {
                         CurrentDocument.Views.RedrawEnabled = false;
-                        _PointsOnSurface = new List<Point3d>(allPoints);
                         if (UsePolyline)
                         {
                             curveOnSurface = geometry.PolyCurveOnSurface(surface, _PointsOnSurface, true);

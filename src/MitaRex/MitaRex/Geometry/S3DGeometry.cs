@@ -93,7 +93,7 @@ namespace MitaRex.Geometry
                     int devider =(int)(curve.GetLength() / 0.020);
                     PointCloud points_cloud = new PointCloud();
                     Point3d[] pts;
-                    if (curve.DivideByCount(devider, false, out pts) == null) return null;
+                    if (curve.DivideByCount(devider, true, out pts) == null) return null;
                     points_cloud.AddRange(pts);
                     points_cloud.Add(curve.PointAtEnd);
                     var temp_points = new List<Point3d>();
