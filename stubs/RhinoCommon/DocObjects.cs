@@ -93,12 +93,6 @@ namespace Rhino.DocObjects
             return had;
         }
 
-        /// <summary>All user strings.</summary>
-        public NameValueCollection GetUserStrings()
-        {
-            return new NameValueCollection(userStrings);
-        }
-
         /// <summary>Copies the attributes.</summary>
         public ObjectAttributes Duplicate()
         {
@@ -228,8 +222,6 @@ namespace Rhino.DocObjects
         public bool IsVisible { get; set; } = true;
         /// <summary>True when expanded in the layer panel.</summary>
         public bool IsExpanded { get; set; } = true;
-        /// <summary>True when locked.</summary>
-        public bool IsLocked { get; set; }
         /// <summary>True once deleted.</summary>
         public bool IsDeleted { get; internal set; }
 

@@ -42,8 +42,6 @@ namespace Rhino
         public string Path { get; internal set; }
         /// <summary>Units of the pages.</summary>
         public UnitSystem PageUnitSystem { get; set; } = UnitSystem.Millimeters;
-        /// <summary>Units of the model.</summary>
-        public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
 
         internal static void OnAddRhinoObject(RhinoDoc doc, RhinoObject obj)
         {
@@ -112,10 +110,6 @@ namespace Rhino.DocObjects.Tables
         public Guid AddBrep(Brep brep) => Add(brep);
         /// <summary>Adds a mesh.</summary>
         public Guid AddMesh(Mesh mesh) => Add(mesh);
-        /// <summary>Adds an extrusion.</summary>
-        public Guid AddExtrusion(Extrusion extrusion) => Add(extrusion);
-        /// <summary>Adds a SubD.</summary>
-        public Guid AddSubD(SubD subD) => Add(subD);
 
         private bool ReplaceGeometry(Guid objectId, GeometryBase geometry)
         {
@@ -337,8 +331,6 @@ namespace Rhino.Display
 
         /// <summary>The viewport of the view.</summary>
         public RhinoViewport ActiveViewport { get; }
-        /// <summary>The main viewport of the view.</summary>
-        public RhinoViewport MainViewport => ActiveViewport;
 
         /// <summary>Redraws the view (nothing is drawn here).</summary>
         public void Redraw()
@@ -358,16 +350,10 @@ namespace Rhino.Display
         {
             this.doc = doc;
             PageName = title;
-            PageWidth = width;
-            PageHeight = height;
         }
 
         /// <summary>Name of the page.</summary>
         public string PageName { get; set; }
-        /// <summary>Width of the page.</summary>
-        public double PageWidth { get; }
-        /// <summary>Height of the page.</summary>
-        public double PageHeight { get; }
 
         /// <summary>Adds a detail view between two corners of the page.</summary>
         public DetailViewObject AddDetailView(string title, Point2d corner0, Point2d corner1, DefinedViewportProjection initialProjection)

@@ -70,8 +70,6 @@ namespace Rhino.Input.Custom
 
         /// <summary>Index of the option.</summary>
         public int Index { get; internal set; }
-        /// <summary>English name of the option.</summary>
-        public string EnglishName => Name.English;
         /// <summary>Index of the current list value.</summary>
         public int CurrentListOptionIndex { get; internal set; }
     }
@@ -194,8 +192,6 @@ namespace Rhino.Input.Custom
 
         /// <summary>A picked object.</summary>
         public ObjRef Object(int index) => picked[index];
-        /// <summary>The picked objects.</summary>
-        public ObjRef[] Objects() => picked.ToArray();
 
         /// <summary>Gets one object.</summary>
         public GetResult Get() => GetMultiple(1, 1);

@@ -17,12 +17,6 @@ namespace Rhino
         public const double UnsetValue = -1.23432101234321e+308;
         /// <summary>Square root of the double epsilon.</summary>
         public const double SqrtEpsilon = 1.490116119385000000e-8;
-
-        /// <summary>Converts degrees to radians.</summary>
-        public static double ToRadians(double degrees)
-        {
-            return degrees * Math.PI / 180.0;
-        }
     }
 
     /// <summary>
@@ -312,21 +306,6 @@ namespace Rhino.Geometry
             return Origin + XAxis * u + YAxis * v;
         }
 
-        /// <summary>Plane coordinates of the projection of a point.</summary>
-        public bool ClosestParameter(Point3d testPoint, out double s, out double t)
-        {
-            Vector3d d = testPoint - Origin;
-            s = d * XAxis;
-            t = d * YAxis;
-            return true;
-        }
-
-        /// <summary>Closest point on the plane.</summary>
-        public Point3d ClosestPoint(Point3d testPoint)
-        {
-            return testPoint - ZAxis * ((testPoint - Origin) * ZAxis);
-        }
-
         /// <summary>Rotates the plane about an axis through its origin.</summary>
         public bool Rotate(double angle, Vector3d axis)
         {
@@ -380,16 +359,6 @@ namespace Rhino.Geometry
 
         /// <summary>The identity.</summary>
         public static Transform Identity => new Transform();
-
-        /// <summary>A translation.</summary>
-        public static Transform Translation(Vector3d motion)
-        {
-            Transform t = new Transform();
-            t[0, 3] = motion.X;
-            t[1, 3] = motion.Y;
-            t[2, 3] = motion.Z;
-            return t;
-        }
 
         /// <summary>A rotation about an axis through a center.</summary>
         public static Transform Rotation(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
@@ -27,9 +26,6 @@ namespace Syncfusion.XlsIO
 
         public IWorkbook Create(int numberOfSheets)
         {
-            if (numberOfSheets < 1)
-                throw new ArgumentOutOfRangeException(nameof(numberOfSheets), "A workbook needs at least one worksheet.");
-
             NpoiWorkbook workbook = new NpoiWorkbook(numberOfSheets);
             this.workbooks.Add(workbook);
             return workbook;
@@ -85,14 +81,10 @@ namespace Syncfusion.XlsIO
         }
 
         /// <summary>
-        /// The cell style filled with the given colour as a solid fill, one per colour (the default style
-        /// for an empty colour).
+        /// The cell style filled with the given colour as a solid fill, one per colour.
         /// </summary>
         public ICellStyle FillStyle(Color color)
         {
-            if (color.IsEmpty)
-                return this.Book.GetCellStyleAt(0);
-
             int rgb = color.ToArgb() & 0xFFFFFF;
             ICellStyle style;
             if (!this.fillStyles.TryGetValue(rgb, out style))
@@ -125,22 +117,13 @@ namespace Syncfusion.XlsIO
         {
             get
             {
-                if (string.IsNullOrWhiteSpace(name))
-                    throw new ArgumentException("A cell name such as \"B12\" is needed.", nameof(name));
-
-                CellReference reference = new CellReference(name.Trim());
-                if (reference.Row < 0 || reference.Col < 0)
-                    throw new ArgumentException("\"" + name + "\" is not the name of one cell.", nameof(name));
-
+                CellReference reference = new CellReference(name);
                 return new NpoiRange(this.workbook, this.sheet, reference.Row, reference.Col);
             }
         }
 
         public void AutofitColumn(int column)
         {
-            if (column < 1)
-                throw new ArgumentOutOfRangeException(nameof(column), "Columns are numbered from 1.");
-
             this.sheet.AutoSizeColumn(column - 1);
         }
     }
@@ -165,21 +148,11 @@ namespace Syncfusion.XlsIO
 
         public string Text
         {
-            get
-            {
-                ICell cell = this.FindCell();
-                return cell == null ? null : new DataFormatter(CultureInfo.CurrentCulture).FormatCellValue(cell);
-            }
             set { this.GetCell().SetCellValue(value); }
         }
 
         public double Number
         {
-            get
-            {
-                ICell cell = this.FindCell();
-                return cell != null && cell.CellType == CellType.Numeric ? cell.NumericCellValue : double.NaN;
-            }
             set { this.GetCell().SetCellValue(value); }
         }
 
@@ -190,22 +163,7 @@ namespace Syncfusion.XlsIO
 
         public Color Color
         {
-            get
-            {
-                XSSFCellStyle style = this.FindCell()?.CellStyle as XSSFCellStyle;
-                XSSFColor fill = style?.FillForegroundXSSFColor;
-                if (fill == null || style.FillPattern != FillPattern.SolidForeground)
-                    return Color.Empty;
-
-                byte[] rgb = fill.RGB;
-                return Color.FromArgb(rgb[0], rgb[1], rgb[2]);
-            }
             set { this.GetCell().CellStyle = this.workbook.FillStyle(value); }
-        }
-
-        private ICell FindCell()
-        {
-            return this.sheet.GetRow(this.row)?.GetCell(this.column);
         }
 
         private ICell GetCell()

@@ -125,14 +125,14 @@ namespace Syncfusion.XlsIO
     public interface IRange
     {
         /// <summary>
-        /// The text of the cell; setting it stores a string value.
+        /// Stores a string value in the cell.
         /// </summary>
-        string Text { get; set; }
+        string Text { set; }
 
         /// <summary>
-        /// The number of the cell (NaN when it holds no number); setting it stores a numeric value.
+        /// Stores a numeric value in the cell.
         /// </summary>
-        double Number { get; set; }
+        double Number { set; }
 
         /// <summary>
         /// The style of the cell.
@@ -148,6 +148,6 @@ namespace Syncfusion.XlsIO
         /// <summary>
         /// The cell's shading colour: the cell is filled with it as a solid fill.
         /// </summary>
-        Color Color { get; set; }
+        Color Color { set; }
     }
 }
