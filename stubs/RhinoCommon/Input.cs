@@ -131,7 +131,7 @@ namespace Rhino.Input.Custom
             while (true)
             {
                 string line = RhinoApp.ReadLine(shown, isClick);
-                if (line == null || line.Length == 0 || isClick?.Invoke(line) == true)
+                if (line == null || line.Length == 0)
                 {
                     return line;
                 }
