@@ -10,7 +10,6 @@ using MitaRexExample;
 using Rhino;
 using Rhino.Commands;
 using Rhino.PlugIns;
-using RhinoWindows.Controls;
 using S3D_Sieve;
 using Xunit;
 
@@ -123,12 +122,17 @@ namespace MitaRex.Tests
 
             Assert.True(RhinoApp.RunScript("TestPanelCommand", false));
 
-            Assert.NotNull(TestPanelCommand.Reached);
-            Assert.True(TestPanelCommand.Reached.Visible);
+            TestPanel panel = TestPanelCommand.Reached;
+            Assert.NotNull(panel);
+            Assert.True(panel.Visible);
             Assert.Equal(new[] { "shown True" }, TestPlugIn.Events);
-            DockBar.Show(new TestPlugIn().BarId, false);
+            panel.FindForm().Close();
             Assert.Equal(new[] { "shown True", "hidden True" }, TestPlugIn.Events);
-            Assert.False(TestPanelCommand.Reached.Visible);
+            Assert.False(panel.Visible);
+            Assert.True(RhinoApp.RunScript("TestPanelCommand", false));
+            Assert.Same(panel, TestPanelCommand.Reached);
+            Assert.True(panel.Visible);
+            Assert.Equal(new[] { "shown True", "hidden True", "shown True" }, TestPlugIn.Events);
             Assert.Contains("MitaRex.Tests Rev. " + typeof(TestPlugIn).Assembly.GetName().Version, loaded);
         }
 
@@ -217,7 +221,7 @@ namespace MitaRex.Tests
                 new MenuSingleSelectionGroup(new List<string> { "Dot", "Text" }, true),
                 new MenuTextGroup(new List<string> { "Total" }, false)
             };
-            TestHost.Type("Text");
+            TestHost.Type("4");
 
             int chosen = menu.ShowMenu(new System.Drawing.Point(10, 10));
 

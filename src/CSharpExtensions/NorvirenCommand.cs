@@ -79,7 +79,7 @@ namespace MitaRex
             {
                 return Result.Cancel;
             }
-            DockBar.Show((PlugIn as INorvirenDockerPlugIn).BarId, true);
+            DockBar.Show((PlugIn as INorvirenDockerPlugIn).BarId, false);
 
             return Command(context);
         }

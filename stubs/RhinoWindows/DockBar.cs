@@ -1,6 +1,7 @@
 // Stand-in of RhinoWindows (Rhino 7 for Windows) for MitaRex: Rhino can't run here. A dock bar is
-// a real WinForms window holding its content control; DockBar.Show(id, true/false) shows or hides
-// it and raises Shown or Hidden. Bodies are written here from MitaRex's callers.
+// a real WinForms window holding its content control; DockBar.Show(id, ...) shows it and raises
+// Shown, whatever its second argument; the user closing the window hides it (it is not disposed)
+// and raises Hidden. Bodies are written here from MitaRex's callers.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -14,11 +15,7 @@ namespace RhinoWindows.Controls
     /// </summary>
     public enum DockBarDockLocation
     {
-        Left = 0,
-        Top = 1,
-        Right = 2,
-        Bottom = 3,
-        Floating = 4
+        Right = 2
     }
 
     /// <summary>
@@ -26,12 +23,7 @@ namespace RhinoWindows.Controls
     /// </summary>
     public enum DockBarDockStyle
     {
-        Any = 0,
-        Left = 1,
-        Top = 2,
-        Right = 3,
-        Bottom = 4,
-        Floating = 5
+        Any = 0
     }
 
     /// <summary>
@@ -56,23 +48,19 @@ namespace RhinoWindows.Controls
     {
         private static readonly Dictionary<Guid, DockBar> Bars = new Dictionary<Guid, DockBar>();
         private Control content;
+        private Form window;
 
         /// <summary>Creates a dock bar of a plug-in.</summary>
         public DockBar(PlugIn plugIn, Guid id, string name)
         {
-            PlugIn = plugIn;
             BarId = id;
             Name = name;
         }
 
-        /// <summary>The plug-in of the bar.</summary>
-        public PlugIn PlugIn { get; }
         /// <summary>Id of the bar.</summary>
         public Guid BarId { get; }
         /// <summary>Name of the bar.</summary>
         public string Name { get; }
-        /// <summary>The window of the bar, once created.</summary>
-        public Form Window { get; private set; }
 
         /// <summary>Occurs when the bar is shown.</summary>
         public event EventHandler Shown;
@@ -85,15 +73,16 @@ namespace RhinoWindows.Controls
             content = control;
         }
 
-        /// <summary>Creates the bar's window.</summary>
+        /// <summary>Creates the bar's window; closing it hides it.</summary>
         public bool Create(DockBarCreateOptions options)
         {
-            Window = new Form { Text = Name, StartPosition = FormStartPosition.Manual, Location = options.FloatPoint, ClientSize = new Size(460, 500) };
+            window = new Form { Text = Name, StartPosition = FormStartPosition.Manual, Location = options.FloatPoint, ClientSize = new Size(460, 500) };
             if (content != null)
             {
                 content.Dock = DockStyle.Fill;
-                Window.Controls.Add(content);
+                window.Controls.Add(content);
             }
+            window.FormClosing += Window_FormClosing;
             Bars[BarId] = this;
             if (options.Visible)
             {
@@ -102,25 +91,28 @@ namespace RhinoWindows.Controls
             return true;
         }
 
-        /// <summary>Shows or hides a bar; false when there is no such bar.</summary>
-        public static bool Show(Guid barId, bool show)
+        /// <summary>Shows a bar, whatever the second argument; false when there is no such bar.</summary>
+        public static bool Show(Guid barId, bool option)
         {
             if (!Bars.TryGetValue(barId, out DockBar bar))
             {
                 return false;
             }
-            if (show)
-            {
-                bar.Window.Show();
-                Application.DoEvents();
-                bar.Shown?.Invoke(bar, EventArgs.Empty);
-            }
-            else
-            {
-                bar.Window.Hide();
-                bar.Hidden?.Invoke(bar, EventArgs.Empty);
-            }
+            bar.window.Show();
+            Application.DoEvents();
+            bar.Shown?.Invoke(bar, EventArgs.Empty);
             return true;
+        }
+
+        // The user closing the window hides the bar, as in Rhino; the window is kept for the next Show.
+        private void Window_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                window.Hide();
+                Hidden?.Invoke(this, EventArgs.Empty);
+            }
         }
     }
 }
