@@ -111,7 +111,7 @@ namespace MitaRex.Tests
         [Fact]
         public void DrawingOptionsMakeAClosedPolylineThroughThePicks()
         {
-            RhinoObject drawn = Draw(RhinoDoc.ActiveDoc.Objects.AddSurface(surface), null, "LineType=Polyline", "CurveType", "Close");
+            RhinoObject drawn = Draw(RhinoDoc.ActiveDoc.Objects.AddSurface(surface), null, "LineType", "Polyline", "CurveType", "Close");
 
             var curve = (Curve)drawn.Geometry;
             Assert.Equal("P", drawn.Id.GetUserString(CurveInterpolationOnSurface._TYPE_));

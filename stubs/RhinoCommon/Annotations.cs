@@ -22,11 +22,9 @@ namespace Rhino.Geometry
             {
                 return new Hatch[0];
             }
-            return new[] { new Hatch { boundary = curve.DuplicateCurve(), PatternIndex = hatchPatternIndex } };
+            return new[] { new Hatch { boundary = curve.DuplicateCurve() } };
         }
 
-        /// <summary>Index of the hatch pattern.</summary>
-        public int PatternIndex { get; set; }
         /// <inheritdoc/>
         public override ObjectType ObjectType => ObjectType.Hatch;
 
@@ -39,7 +37,7 @@ namespace Rhino.Geometry
         /// <inheritdoc/>
         public override GeometryBase Duplicate()
         {
-            return new Hatch { boundary = boundary.DuplicateCurve(), PatternIndex = PatternIndex };
+            return new Hatch { boundary = boundary.DuplicateCurve() };
         }
 
         /// <inheritdoc/>
@@ -68,15 +66,12 @@ namespace Rhino.Geometry
         public double TextHeight { get; set; }
         /// <summary>Font of the text.</summary>
         public Font Font { get; set; }
-        /// <summary>True when set bold.</summary>
-        public bool IsAllBold { get; private set; }
         /// <inheritdoc/>
         public override ObjectType ObjectType => ObjectType.Annotation;
 
-        /// <summary>Sets the text bold or not.</summary>
+        /// <summary>Sets the text bold or not (text is not drawn here).</summary>
         public bool SetBold(bool set_on)
         {
-            IsAllBold = set_on;
             return true;
         }
 
@@ -138,12 +133,8 @@ namespace Rhino.Geometry.Intersect
     {
         /// <summary>The point on the first geometry.</summary>
         public Point3d PointA { get; internal set; }
-        /// <summary>The point on the second geometry.</summary>
-        public Point3d PointB { get; internal set; }
         /// <summary>The parameter on the curve.</summary>
         public double ParameterA { get; internal set; }
-        /// <summary>True for a point intersection.</summary>
-        public bool IsPoint => true;
     }
 
     /// <summary>
@@ -203,7 +194,7 @@ namespace Rhino.Geometry.Intersect
                         continue;
                     }
                     Point3d p = curve.P[i] + d * s;
-                    events.Add(new IntersectionEvent { PointA = p, PointB = p, ParameterA = t });
+                    events.Add(new IntersectionEvent { PointA = p, ParameterA = t });
                 }
             }
             return new CurveIntersections(events.OrderBy(e => e.ParameterA).ToList());

@@ -245,16 +245,11 @@ namespace Rhino.Geometry
             return piece;
         }
 
-        /// <summary>Reverses the direction; the domain becomes its negative (a circle's normal turns over).</summary>
+        /// <summary>Reverses the direction; the domain becomes its negative.</summary>
         public bool Reverse()
         {
             P.Reverse();
             T = T.Select(x => -x).Reverse().ToList();
-            if (KeptCircle.HasValue)
-            {
-                Circle circle = KeptCircle.Value;
-                KeptCircle = new Circle(new Plane(circle.Center, circle.Plane.XAxis, -circle.Plane.YAxis), circle.Radius);
-            }
             return true;
         }
 
@@ -457,21 +452,7 @@ namespace Rhino.Geometry
         {
         }
 
-        /// <summary>Creates a polyline from points.</summary>
-        public Polyline(IEnumerable<Point3d> points) : base(points)
-        {
-        }
-
         /// <summary>True when the last point is the first.</summary>
         public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= RhinoMath.ZeroTolerance;
-
-        /// <summary>Length of the polyline.</summary>
-        public double Length => new PolylineCurve(this).GetLength();
-
-        /// <summary>The polyline as a curve.</summary>
-        public PolylineCurve ToPolylineCurve()
-        {
-            return new PolylineCurve(this);
-        }
     }
 }

@@ -30,7 +30,6 @@ namespace Rhino.DocObjects
         Detail = 0x8000,
         Hatch = 0x10000,
         SubD = 0x40000,
-        Extrusion = 0x40000000,
         AnyObject = 0xFFFFFFFF
     }
 
@@ -40,9 +39,7 @@ namespace Rhino.DocObjects
     public enum ObjectColorSource
     {
         ColorFromLayer = 0,
-        ColorFromObject = 1,
-        ColorFromMaterial = 2,
-        ColorFromParent = 3
+        ColorFromObject = 1
     }
 
     /// <summary>
@@ -130,8 +127,6 @@ namespace Rhino.DocObjects
         public ObjectType ObjectType => Geometry?.ObjectType ?? ObjectType.None;
         /// <summary>True once deleted.</summary>
         public bool IsDeleted { get; internal set; }
-        /// <summary>True when locked.</summary>
-        public bool IsLocked { get; internal set; }
 
         /// <summary>Keeps the changes of the attributes.</summary>
         public bool CommitChanges()
@@ -184,12 +179,6 @@ namespace Rhino.DocObjects
         public RhinoObject Object() => doc?.Objects.FindId(ObjectId);
         /// <summary>The geometry, or null.</summary>
         public GeometryBase Geometry() => Object()?.Geometry;
-        /// <summary>The curve, or null.</summary>
-        public Curve Curve() => Geometry() as Curve;
-        /// <summary>The brep, or null.</summary>
-        public Brep Brep() => Geometry() as Brep;
-        /// <summary>The mesh, or null.</summary>
-        public Mesh Mesh() => Geometry() as Mesh;
         /// <summary>The SubD, or null.</summary>
         public SubD SubD() => Geometry() as SubD;
 
@@ -243,14 +232,10 @@ namespace Rhino.DocObjects
     /// </summary>
     public class Font
     {
-        /// <summary>A font of a family.</summary>
+        /// <summary>A font of a family (text is not drawn here).</summary>
         public Font(string familyName)
         {
-            FamilyName = familyName;
         }
-
-        /// <summary>Family of the font.</summary>
-        public string FamilyName { get; }
     }
 
     /// <summary>
@@ -258,16 +243,15 @@ namespace Rhino.DocObjects
     /// </summary>
     public class DetailViewObject : RhinoObject
     {
-        internal DetailViewObject(RhinoDoc doc, string title, DefinedViewportProjection projection)
+        internal DetailViewObject(RhinoDoc doc, string title)
             : base(doc, new DetailView(), new ObjectAttributes { Name = title })
         {
-            Viewport = new RhinoViewport(title, projection);
         }
 
         /// <summary>Title of the detail.</summary>
         public string DescriptiveTitle => Attributes.Name;
         /// <summary>The detail's viewport.</summary>
-        public RhinoViewport Viewport { get; }
+        public RhinoViewport Viewport { get; } = new RhinoViewport();
         /// <summary>The detail's geometry.</summary>
         public DetailView DetailGeometry => (DetailView)Geometry;
     }
@@ -293,9 +277,6 @@ namespace Rhino.DocObjects.Custom
     {
         private readonly List<UserData> items = new List<UserData>();
 
-        /// <summary>Number of items.</summary>
-        public int Count => items.Count;
-
         /// <summary>Adds user data; false for null or one already there.</summary>
         public bool Add(UserData userdata)
         {
@@ -305,12 +286,6 @@ namespace Rhino.DocObjects.Custom
             }
             items.Add(userdata);
             return true;
-        }
-
-        /// <summary>The first user data of a type, or null.</summary>
-        public UserData Find(Type userdataType)
-        {
-            return items.FirstOrDefault(userdataType.IsInstanceOfType);
         }
 
         /// <inheritdoc/>

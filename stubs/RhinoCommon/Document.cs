@@ -65,9 +65,6 @@ namespace Rhino.DocObjects.Tables
             this.doc = doc;
         }
 
-        /// <summary>Number of objects.</summary>
-        public int Count => items.Count;
-
         /// <summary>Adds a copy of a geometry.</summary>
         public Guid Add(GeometryBase geometry) => Add(geometry, null);
 
@@ -78,7 +75,7 @@ namespace Rhino.DocObjects.Tables
             {
                 return Guid.Empty;
             }
-            GeometryBase copy = geometry is Surface surface && !(geometry is Extrusion) ? surface.ToBrep() : geometry.Duplicate();
+            GeometryBase copy = geometry is Surface surface ? surface.ToBrep() : geometry.Duplicate();
             ObjectAttributes attr = attributes?.Duplicate() ?? new ObjectAttributes { LayerIndex = doc.Layers.CurrentLayerIndex };
             var obj = new RhinoObject(doc, copy, attr);
             items.Add(obj);
@@ -92,8 +89,6 @@ namespace Rhino.DocObjects.Tables
         public Guid AddCircle(Circle circle, ObjectAttributes attributes) => Add(circle.ToNurbsCurve(), attributes);
         /// <summary>Adds a curve.</summary>
         public Guid AddCurve(Curve curve) => Add(curve);
-        /// <summary>Adds a curve with attributes.</summary>
-        public Guid AddCurve(Curve curve, ObjectAttributes attributes) => Add(curve, attributes);
         /// <summary>Adds a point.</summary>
         public Guid AddPoint(Point3d point) => Add(new Geometry.Point(point));
         /// <summary>Adds a text dot.</summary>
@@ -106,8 +101,6 @@ namespace Rhino.DocObjects.Tables
         public Guid AddHatch(Hatch hatch, ObjectAttributes attributes) => Add(hatch, attributes);
         /// <summary>Adds a surface.</summary>
         public Guid AddSurface(Surface surface) => Add(surface);
-        /// <summary>Adds a brep.</summary>
-        public Guid AddBrep(Brep brep) => Add(brep);
         /// <summary>Adds a mesh.</summary>
         public Guid AddMesh(Mesh mesh) => Add(mesh);
 
@@ -124,8 +117,6 @@ namespace Rhino.DocObjects.Tables
 
         /// <summary>Replaces the geometry of an object with a circle.</summary>
         public bool Replace(Guid objectId, Circle circle) => ReplaceGeometry(objectId, circle.ToNurbsCurve());
-        /// <summary>Replaces the geometry of an object with a curve.</summary>
-        public bool Replace(Guid objectId, Curve curve) => ReplaceGeometry(objectId, curve);
         /// <summary>Replaces the geometry of an object with a hatch.</summary>
         public bool Replace(Guid objectId, Hatch hatch) => ReplaceGeometry(objectId, hatch);
         /// <summary>Replaces the geometry of an object with a dot.</summary>
@@ -159,16 +150,8 @@ namespace Rhino.DocObjects.Tables
         /// <summary>The objects on a layer.</summary>
         public RhinoObject[] FindByLayer(Layer layer) => items.Where(o => o.Attributes.LayerIndex == layer.Index).ToArray();
 
-        /// <summary>Locks an object.</summary>
-        public bool Lock(Guid objectId, bool ignoreLayerMode)
-        {
-            RhinoObject obj = FindId(objectId);
-            if (obj != null)
-            {
-                obj.IsLocked = true;
-            }
-            return obj != null;
-        }
+        /// <summary>Locks an object (nothing is picked with the mouse here).</summary>
+        public bool Lock(Guid objectId, bool ignoreLayerMode) => FindId(objectId) != null;
 
         /// <summary>Unselects every object; returns how many were selected (none are kept selected here).</summary>
         public int UnselectAll() => 0;
@@ -194,8 +177,6 @@ namespace Rhino.DocObjects.Tables
 
         /// <summary>Index of the current layer.</summary>
         public int CurrentLayerIndex { get; set; }
-        /// <summary>Number of layers, deleted ones included.</summary>
-        public int Count => items.Count;
         /// <summary>Layer at an index.</summary>
         public Layer this[int index] => items[index];
 
@@ -248,9 +229,9 @@ namespace Rhino.DocObjects.Tables
         internal ViewTable(RhinoDoc doc)
         {
             this.doc = doc;
-            foreach (var projection in new[] { DefinedViewportProjection.Top, DefinedViewportProjection.Front, DefinedViewportProjection.Right, DefinedViewportProjection.Perspective })
+            for (int i = 0; i < 4; i++)
             {
-                items.Add(new RhinoView(projection.ToString(), projection));
+                items.Add(new RhinoView());
             }
             ActiveView = items[3];
         }
@@ -286,15 +267,8 @@ namespace Rhino.Display
     /// </summary>
     public enum DefinedViewportProjection
     {
-        None = 0,
         Top = 1,
-        Bottom = 2,
-        Left = 3,
-        Right = 4,
-        Front = 5,
-        Back = 6,
-        Perspective = 7,
-        TwoPointPerspective = 8
+        Perspective = 7
     }
 
     /// <summary>
@@ -302,18 +276,12 @@ namespace Rhino.Display
     /// </summary>
     public class RhinoViewport
     {
-        internal RhinoViewport(string name, DefinedViewportProjection projection)
+        internal RhinoViewport()
         {
-            Name = name;
-            Projection = projection;
         }
 
         /// <summary>Id of the viewport.</summary>
         public Guid Id { get; } = Guid.NewGuid();
-        /// <summary>Name of the viewport.</summary>
-        public string Name { get; set; }
-        /// <summary>Projection of the viewport.</summary>
-        public DefinedViewportProjection Projection { get; }
 
         /// <summary>Zooms to every object (nothing is drawn here).</summary>
         public bool ZoomExtents() => true;
@@ -324,13 +292,12 @@ namespace Rhino.Display
     /// </summary>
     public class RhinoView
     {
-        internal RhinoView(string name, DefinedViewportProjection projection)
+        internal RhinoView()
         {
-            ActiveViewport = new RhinoViewport(name, projection);
         }
 
         /// <summary>The viewport of the view.</summary>
-        public RhinoViewport ActiveViewport { get; }
+        public RhinoViewport ActiveViewport { get; } = new RhinoViewport();
 
         /// <summary>Redraws the view (nothing is drawn here).</summary>
         public void Redraw()
@@ -346,7 +313,7 @@ namespace Rhino.Display
         private readonly RhinoDoc doc;
         private readonly List<DetailViewObject> details = new List<DetailViewObject>();
 
-        internal RhinoPageView(RhinoDoc doc, string title, double width, double height) : base(title, DefinedViewportProjection.Top)
+        internal RhinoPageView(RhinoDoc doc, string title, double width, double height)
         {
             this.doc = doc;
             PageName = title;
@@ -358,7 +325,7 @@ namespace Rhino.Display
         /// <summary>Adds a detail view between two corners of the page.</summary>
         public DetailViewObject AddDetailView(string title, Point2d corner0, Point2d corner1, DefinedViewportProjection initialProjection)
         {
-            var detail = new DetailViewObject(doc, title, initialProjection);
+            var detail = new DetailViewObject(doc, title);
             details.Add(detail);
             return detail;
         }
@@ -403,14 +370,11 @@ namespace Rhino.Display
     /// </summary>
     public class Text3d
     {
-        /// <summary>Creates a text.</summary>
+        /// <summary>Creates a text (nothing is drawn here).</summary>
         public Text3d(string text)
         {
-            Text = text;
         }
 
-        /// <summary>The text.</summary>
-        public string Text { get; set; }
         /// <summary>Box of the drawn text (nothing is drawn here).</summary>
         public BoundingBox BoundingBox => new BoundingBox(Point3d.Origin, Point3d.Origin);
     }

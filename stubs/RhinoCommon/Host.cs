@@ -29,18 +29,6 @@ namespace Rhino
             Console.WriteLine(message);
         }
 
-        /// <summary>Prints a formatted line on the command line.</summary>
-        public static void WriteLine(string format, params object[] args)
-        {
-            Console.WriteLine(format, args);
-        }
-
-        /// <summary>Prints on the command line.</summary>
-        public static void Write(string message)
-        {
-            Console.Write(message);
-        }
-
         /// <summary>Types characters on the command line, then Enter when appendReturn.</summary>
         public static void SendKeystrokes(string characters, bool appendReturn)
         {
@@ -121,8 +109,7 @@ namespace Rhino.Commands
         Success = 0,
         Cancel = 1,
         Nothing = 2,
-        Failure = 3,
-        UnknownCommand = 4
+        Failure = 3
     }
 
     /// <summary>
@@ -130,8 +117,7 @@ namespace Rhino.Commands
     /// </summary>
     public enum RunMode
     {
-        Interactive = 0,
-        Scripted = 1
+        Interactive = 0
     }
 
     /// <summary>
@@ -188,8 +174,7 @@ namespace Rhino.PlugIns
     public enum LoadReturnCode
     {
         Success = 1,
-        ErrorShowDialog = 0,
-        ErrorNoDialog = -1
+        ErrorShowDialog = 0
     }
 
     /// <summary>

@@ -24,10 +24,8 @@ namespace Rhino.Input
         Cancel = 1,
         Nothing = 2,
         Option = 3,
-        Number = 4,
         Point = 7,
-        Object = 12,
-        String = 13
+        Object = 12
     }
 
     /// <summary>
@@ -103,8 +101,6 @@ namespace Rhino.Input.Custom
         public CommandLineOption Option() => option;
         /// <summary>Index of the option chosen.</summary>
         public int OptionIndex() => option?.Index ?? -1;
-        /// <summary>Result of the last get.</summary>
-        public GetResult Result() => LastResult;
 
         /// <summary>The result as a command result.</summary>
         public Result CommandResult()
@@ -135,13 +131,12 @@ namespace Rhino.Input.Custom
                 {
                     return line;
                 }
-                string[] parts = line.Split(new[] { '=' }, 2);
-                CommandLineOption chosen = options.FirstOrDefault(o => Same(o.Name, parts[0]));
+                CommandLineOption chosen = options.FirstOrDefault(o => Same(o.Name, line));
                 if (chosen == null)
                 {
                     return line;
                 }
-                string value = parts.Length > 1 ? parts[1] : RhinoApp.ReadLine(chosen.Name.English + " <" + chosen.Values[chosen.CurrentListOptionIndex].English + "> ( " + string.Join("  ", chosen.Values.Select(v => v.English)) + " )");
+                string value = RhinoApp.ReadLine(chosen.Name.English + " <" + chosen.Values[chosen.CurrentListOptionIndex].English + "> ( " + string.Join("  ", chosen.Values.Select(v => v.English)) + " )");
                 int index = Array.FindIndex(chosen.Values, v => Same(v, value ?? string.Empty));
                 if (index >= 0)
                 {
@@ -196,7 +191,7 @@ namespace Rhino.Input.Custom
         /// <summary>Gets one object.</summary>
         public GetResult Get() => GetMultiple(1, 1);
 
-        /// <summary>Gets objects: ids on one line, up to maximumNumber (0: any).</summary>
+        /// <summary>Gets objects: one id a line (every caller asks for one).</summary>
         public GetResult GetMultiple(int minimumNumber, int maximumNumber)
         {
             picked.Clear();
@@ -212,19 +207,12 @@ namespace Rhino.Input.Custom
                 {
                     return LastResult = line == null ? GetResult.Cancel : GetResult.Nothing;
                 }
-                foreach (string word in line.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+                RhinoObject obj = Guid.TryParse(line.Trim(), out Guid id) ? RhinoDoc.ActiveDoc.Objects.FindId(id) : null;
+                if (obj != null && Accepts(obj))
                 {
-                    RhinoObject obj = Guid.TryParse(word, out Guid id) ? RhinoDoc.ActiveDoc.Objects.FindId(id) : null;
-                    if (obj != null && Accepts(obj) && (maximumNumber <= 0 || picked.Count < maximumNumber) && !picked.Any(p => p.ObjectId == id))
-                    {
-                        picked.Add(new ObjRef(obj));
-                    }
-                }
-                if (picked.Count >= Math.Max(1, minimumNumber))
-                {
+                    picked.Add(new ObjRef(obj));
                     return LastResult = GetResult.Object;
                 }
-                picked.Clear();
                 RhinoApp.WriteLine("No valid object picked.");
             }
         }
@@ -232,9 +220,7 @@ namespace Rhino.Input.Custom
         private bool Accepts(RhinoObject obj)
         {
             ObjectType type = obj.ObjectType;
-            bool kind = GeometryFilter == ObjectType.None || (GeometryFilter & type) != 0
-                || (type == ObjectType.Brep && (GeometryFilter & ObjectType.Surface) != 0 && ((Brep)obj.Geometry).Faces.Count == 1)
-                || (type == ObjectType.Extrusion && (GeometryFilter & (ObjectType.Surface | ObjectType.Brep)) != 0);
+            bool kind = GeometryFilter == ObjectType.None || (GeometryFilter & type) != 0;
             return kind && CustomGeometryFilter(obj, obj.Geometry, new ComponentIndex());
         }
     }
@@ -258,13 +244,6 @@ namespace Rhino.Input.Custom
     /// </summary>
     public class GetPointDrawEventArgs : EventArgs
     {
-        internal GetPointDrawEventArgs(Point3d point)
-        {
-            CurrentPoint = point;
-        }
-
-        /// <summary>The point under the mouse.</summary>
-        public Point3d CurrentPoint { get; }
         /// <summary>The pipeline to draw with.</summary>
         public DisplayPipeline Display { get; } = new DisplayPipeline();
     }
@@ -330,7 +309,7 @@ namespace Rhino.Input.Custom
                 {
                     point = constraint(typed);
                     Report(() => OnMouseMove(new GetPointMouseEventArgs(point)));
-                    Report(() => OnDynamicDraw(new GetPointDrawEventArgs(point)));
+                    Report(() => OnDynamicDraw(new GetPointDrawEventArgs()));
                     return LastResult = GetResult.Point;
                 }
                 RhinoApp.WriteLine("Unknown command option: " + line);

@@ -24,13 +24,7 @@ namespace Rhino
     /// </summary>
     public enum UnitSystem
     {
-        None = 0,
-        Microns = 1,
-        Millimeters = 2,
-        Centimeters = 3,
-        Meters = 4,
-        Inches = 8,
-        Feet = 9
+        Millimeters = 2
     }
 }
 
@@ -72,22 +66,20 @@ namespace Rhino.Geometry
             return (this - other).Length;
         }
 
-        /// <summary>Transforms the point.</summary>
-        public void Transform(Transform xform)
-        {
-            this = xform * this;
-        }
-
+        /// <summary>The point moved by a vector.</summary>
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
+        /// <summary>The sum of the coordinates.</summary>
         public static Point3d operator +(Point3d p, Point3d q) => new Point3d(p.X + q.X, p.Y + q.Y, p.Z + q.Z);
+        /// <summary>The point moved back by a vector.</summary>
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
+        /// <summary>The vector from q to p.</summary>
         public static Vector3d operator -(Point3d p, Point3d q) => new Vector3d(p.X - q.X, p.Y - q.Y, p.Z - q.Z);
-        public static Point3d operator *(Point3d p, double t) => new Point3d(p.X * t, p.Y * t, p.Z * t);
-        public static Point3d operator *(double t, Point3d p) => p * t;
+        /// <summary>The coordinates divided by a number.</summary>
         public static Point3d operator /(Point3d p, double t) => new Point3d(p.X / t, p.Y / t, p.Z / t);
+        /// <summary>True for the same coordinates.</summary>
         public static bool operator ==(Point3d a, Point3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
+        /// <summary>True for other coordinates.</summary>
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
-        public static implicit operator Vector3d(Point3d p) => new Vector3d(p.X, p.Y, p.Z);
 
         /// <inheritdoc/>
         public bool Equals(Point3d other) => this == other;
@@ -156,9 +148,6 @@ namespace Rhino.Geometry
         /// <summary>Length of the vector.</summary>
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
-        /// <summary>True when the vector is zero.</summary>
-        public bool IsZero => X == 0 && Y == 0 && Z == 0;
-
         /// <summary>Makes the vector one long; false for a zero vector.</summary>
         public bool Unitize()
         {
@@ -194,20 +183,21 @@ namespace Rhino.Geometry
             return Math.Acos(dot);
         }
 
-        public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+        /// <summary>The difference of two vectors.</summary>
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+        /// <summary>The opposite vector.</summary>
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
+        /// <summary>The vector scaled by a number.</summary>
         public static Vector3d operator *(Vector3d a, double t) => new Vector3d(a.X * t, a.Y * t, a.Z * t);
-        public static Vector3d operator *(double t, Vector3d a) => a * t;
+        /// <summary>The vector divided by a number.</summary>
         public static Vector3d operator /(Vector3d a, double t) => new Vector3d(a.X / t, a.Y / t, a.Z / t);
+        /// <summary>The dot product.</summary>
         public static double operator *(Vector3d a, Vector3d b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-        public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
-        public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
 
         /// <inheritdoc/>
-        public bool Equals(Vector3d other) => this == other;
+        public bool Equals(Vector3d other) => X == other.X && Y == other.Y && Z == other.Z;
         /// <inheritdoc/>
-        public override bool Equals(object obj) => obj is Vector3d v && this == v;
+        public override bool Equals(object obj) => obj is Vector3d v && Equals(v);
         /// <inheritdoc/>
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 31) ^ (Z.GetHashCode() * 17);
         /// <inheritdoc/>
@@ -234,6 +224,7 @@ namespace Rhino.Geometry
         /// <summary>Z component.</summary>
         public float Z { get; set; }
 
+        /// <summary>The vector in double precision.</summary>
         public static implicit operator Vector3d(Vector3f v) => new Vector3d(v.X, v.Y, v.Z);
     }
 
@@ -282,20 +273,14 @@ namespace Rhino.Geometry
         public Vector3d YAxis { get; set; }
         /// <summary>Z axis, the normal.</summary>
         public Vector3d ZAxis { get; set; }
-        /// <summary>Normal of the plane.</summary>
-        public Vector3d Normal => ZAxis;
 
         /// <summary>X coordinate of the origin.</summary>
         public double OriginX { get => Origin.X; set => Origin = new Point3d(value, Origin.Y, Origin.Z); }
         /// <summary>Y coordinate of the origin.</summary>
         public double OriginY { get => Origin.Y; set => Origin = new Point3d(Origin.X, value, Origin.Z); }
-        /// <summary>Z coordinate of the origin.</summary>
-        public double OriginZ { get => Origin.Z; set => Origin = new Point3d(Origin.X, Origin.Y, value); }
 
         /// <summary>The world XY plane.</summary>
         public static Plane WorldXY => new Plane { Origin = Point3d.Origin, XAxis = Vector3d.XAxis, YAxis = Vector3d.YAxis, ZAxis = Vector3d.ZAxis };
-        /// <summary>The unset plane.</summary>
-        public static Plane Unset => new Plane { Origin = Point3d.Unset, XAxis = Vector3d.Unset, YAxis = Vector3d.Unset, ZAxis = Vector3d.Unset };
 
         /// <summary>True when the axes are set.</summary>
         public bool IsValid => Math.Abs(ZAxis.Length - 1) < 1e-6 && Origin.X != RhinoMath.UnsetValue;
@@ -326,7 +311,9 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public static bool operator ==(Plane a, Plane b) => a.Origin == b.Origin && a.XAxis == b.XAxis && a.YAxis == b.YAxis && a.ZAxis == b.ZAxis;
+        /// <summary>True for the same origin and axes.</summary>
+        public static bool operator ==(Plane a, Plane b) => a.Origin == b.Origin && a.XAxis.Equals(b.XAxis) && a.YAxis.Equals(b.YAxis) && a.ZAxis.Equals(b.ZAxis);
+        /// <summary>True for another origin or other axes (C# asks for it beside ==).</summary>
         public static bool operator !=(Plane a, Plane b) => !(a == b);
 
         /// <inheritdoc/>
@@ -357,9 +344,6 @@ namespace Rhino.Geometry
             }
         }
 
-        /// <summary>The identity.</summary>
-        public static Transform Identity => new Transform();
-
         /// <summary>A rotation about an axis through a center.</summary>
         public static Transform Rotation(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter)
         {
@@ -367,9 +351,15 @@ namespace Rhino.Geometry
             a.Unitize();
             double c = Math.Cos(angleRadians), s = Math.Sin(angleRadians), k = 1 - c;
             Transform t = new Transform();
-            t[0, 0] = c + a.X * a.X * k; t[0, 1] = a.X * a.Y * k - a.Z * s; t[0, 2] = a.X * a.Z * k + a.Y * s;
-            t[1, 0] = a.Y * a.X * k + a.Z * s; t[1, 1] = c + a.Y * a.Y * k; t[1, 2] = a.Y * a.Z * k - a.X * s;
-            t[2, 0] = a.Z * a.X * k - a.Y * s; t[2, 1] = a.Z * a.Y * k + a.X * s; t[2, 2] = c + a.Z * a.Z * k;
+            t[0, 0] = c + a.X * a.X * k;
+            t[0, 1] = a.X * a.Y * k - a.Z * s;
+            t[0, 2] = a.X * a.Z * k + a.Y * s;
+            t[1, 0] = a.Y * a.X * k + a.Z * s;
+            t[1, 1] = c + a.Y * a.Y * k;
+            t[1, 2] = a.Y * a.Z * k - a.X * s;
+            t[2, 0] = a.Z * a.X * k - a.Y * s;
+            t[2, 1] = a.Z * a.Y * k + a.X * s;
+            t[2, 2] = c + a.Z * a.Z * k;
             Vector3d moved = t * new Vector3d(rotationCenter);
             t[0, 3] = rotationCenter.X - moved.X;
             t[1, 3] = rotationCenter.Y - moved.Y;
@@ -397,6 +387,7 @@ namespace Rhino.Geometry
             return t;
         }
 
+        /// <summary>The transformed point.</summary>
         public static Point3d operator *(Transform t, Point3d p)
         {
             return new Point3d(
@@ -405,6 +396,7 @@ namespace Rhino.Geometry
                 t[2, 0] * p.X + t[2, 1] * p.Y + t[2, 2] * p.Z + t[2, 3]);
         }
 
+        /// <summary>The transformed vector (translations do not apply).</summary>
         public static Vector3d operator *(Transform t, Vector3d v)
         {
             return new Vector3d(
@@ -434,8 +426,6 @@ namespace Rhino.Geometry
         public double Min => Math.Min(T0, T1);
         /// <summary>Larger end.</summary>
         public double Max => Math.Max(T0, T1);
-        /// <summary>Signed length.</summary>
-        public double Length => T1 - T0;
 
         /// <summary>Value at a normalized parameter.</summary>
         public double ParameterAt(double normalizedParameter)
@@ -565,12 +555,6 @@ namespace Rhino.Geometry
         {
             return IsValid ? new NurbsSurface(this) : null;
         }
-
-        /// <summary>The sphere as a brep.</summary>
-        public Brep ToBrep()
-        {
-            return Brep.CreateFromSphere(this);
-        }
     }
 
     /// <summary>
@@ -578,14 +562,8 @@ namespace Rhino.Geometry
     /// </summary>
     public enum ComponentIndexType
     {
-        InvalidType = 0,
-        BrepVertex = 1,
         BrepEdge = 2,
-        BrepFace = 3,
-        BrepTrim = 4,
-        BrepLoop = 5,
-        MeshVertex = 11,
-        MeshFace = 13
+        BrepFace = 3
     }
 
     /// <summary>

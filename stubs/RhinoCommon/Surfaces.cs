@@ -1,6 +1,6 @@
 // Stand-in of RhinoCommon (Rhino 7's API) for MitaRex: Rhino can't run here. Surfaces are spheres
-// (Sphere.ToNurbsSurface) and extrusions of curves; a brep wraps its faces' surfaces; meshes are
-// triangles. Bodies are written here from MitaRex's callers.
+// (Sphere.ToNurbsSurface); a brep wraps its faces' surfaces; meshes are triangles. Bodies are
+// written here from MitaRex's callers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -124,50 +124,10 @@ namespace Rhino.Geometry
     }
 
     /// <summary>
-    /// A curve extruded along the world Z axis.
+    /// An extrusion; nothing here makes one.
     /// </summary>
-    public class Extrusion : Surface
+    public abstract class Extrusion : Surface
     {
-        private Curve profile;
-        private double height;
-
-        /// <summary>Extrudes a planar curve by a height.</summary>
-        public static Extrusion Create(Curve planarCurve, double height, bool cap)
-        {
-            return planarCurve == null || height == 0 ? null : new Extrusion { profile = planarCurve.DuplicateCurve(), height = height };
-        }
-
-        /// <inheritdoc/>
-        public override ObjectType ObjectType => ObjectType.Extrusion;
-
-        /// <inheritdoc/>
-        public override Interval Domain(int direction)
-        {
-            return direction == 0 ? profile.Domain : new Interval(0, height);
-        }
-
-        /// <inheritdoc/>
-        public override Point3d PointAt(double u, double v)
-        {
-            return profile.PointAt(u) + Vector3d.ZAxis * v;
-        }
-
-        /// <inheritdoc/>
-        public override Vector3d NormalAt(double u, double v)
-        {
-            Vector3d n = Vector3d.CrossProduct(profile.TangentAt(u), Vector3d.ZAxis);
-            n.Unitize();
-            return n;
-        }
-
-        /// <inheritdoc/>
-        public override bool ClosestPoint(Point3d testPoint, out double u, out double v)
-        {
-            double z0 = profile.PointAtStart.Z;
-            profile.ClosestPoint(new Point3d(testPoint.X, testPoint.Y, z0), out u);
-            v = Math.Max(Math.Min(0, height), Math.Min(Math.Max(0, height), testPoint.Z - z0));
-            return true;
-        }
     }
 
     /// <summary>
@@ -177,27 +137,15 @@ namespace Rhino.Geometry
     {
         internal Brep(Surface surface)
         {
-            Faces = new BrepFaceList(this);
+            Faces = new BrepFaceList();
             Edges = new BrepEdgeList();
             Surfaces = new BrepSurfaceList();
             Surfaces.Items.Add(surface);
-            Faces.Items.Add(new BrepFace(this, surface, 0));
+            Faces.Items.Add(new BrepFace(surface));
             foreach (Curve edge in surface.EdgeCurves())
             {
-                Edges.Items.Add(new BrepEdge(edge, Edges.Items.Count));
+                Edges.Items.Add(new BrepEdge(edge));
             }
-        }
-
-        /// <summary>A brep of a sphere.</summary>
-        public static Brep CreateFromSphere(Sphere sphere)
-        {
-            return sphere.IsValid ? new Brep(sphere.ToNurbsSurface()) : null;
-        }
-
-        /// <summary>A brep of a surface.</summary>
-        public static Brep CreateFromSurface(Surface surface)
-        {
-            return surface == null ? null : new Brep(surface);
         }
 
         /// <inheritdoc/>
@@ -254,14 +202,10 @@ namespace Rhino.Geometry
     {
         private readonly Surface surface;
 
-        internal BrepFace(Brep brep, Surface surface, int index)
+        internal BrepFace(Surface surface)
         {
             this.surface = surface;
-            FaceIndex = index;
         }
-
-        /// <summary>Index of the face.</summary>
-        public int FaceIndex { get; }
 
         /// <inheritdoc/>
         public override Interval Domain(int direction) => surface.Domain(direction);
@@ -271,12 +215,6 @@ namespace Rhino.Geometry
         public override Vector3d NormalAt(double u, double v) => surface.NormalAt(u, v);
         /// <inheritdoc/>
         public override bool ClosestPoint(Point3d testPoint, out double u, out double v) => surface.ClosestPoint(testPoint, out u, out v);
-
-        /// <summary>The surface under the face.</summary>
-        public Surface UnderlyingSurface()
-        {
-            return surface;
-        }
     }
 
     /// <summary>
@@ -284,13 +222,9 @@ namespace Rhino.Geometry
     /// </summary>
     public class BrepEdge : Curve
     {
-        internal BrepEdge(Curve curve, int index) : base(curve.P)
+        internal BrepEdge(Curve curve) : base(curve.P)
         {
-            EdgeIndex = index;
         }
-
-        /// <summary>Index of the edge.</summary>
-        public int EdgeIndex { get; }
 
         /// <summary>Indices of the faces using the edge.</summary>
         public int[] AdjacentFaces()
@@ -305,10 +239,6 @@ namespace Rhino.Geometry
     public class BrepFaceList : IEnumerable<BrepFace>
     {
         internal readonly List<BrepFace> Items = new List<BrepFace>();
-
-        internal BrepFaceList(Brep brep)
-        {
-        }
 
         /// <summary>Face at an index.</summary>
         public BrepFace this[int index] => Items[index];
@@ -344,43 +274,18 @@ namespace Rhino.Geometry
 
         /// <summary>Surface at an index.</summary>
         public Surface this[int index] => Items[index];
-        /// <summary>Number of surfaces.</summary>
-        public int Count => Items.Count;
         /// <inheritdoc/>
         public IEnumerator<Surface> GetEnumerator() => Items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>
-    /// A subdivision surface; here it keeps the brep it was made from.
+    /// A subdivision surface; nothing here makes one.
     /// </summary>
-    public class SubD : GeometryBase
+    public abstract class SubD : GeometryBase
     {
-        private Brep brep;
-
-        /// <summary>A SubD from a surface.</summary>
-        public static SubD CreateFromSurface(Surface surface, SubDFromSurfaceMethods method, bool corners)
-        {
-            return surface == null ? null : new SubD { brep = surface.ToBrep() };
-        }
-
-        /// <inheritdoc/>
-        public override ObjectType ObjectType => ObjectType.SubD;
-
         /// <summary>The SubD as a brep.</summary>
-        public Brep ToBrep()
-        {
-            return brep.DuplicateBrep();
-        }
-    }
-
-    /// <summary>
-    /// How a SubD is made from a surface.
-    /// </summary>
-    public enum SubDFromSurfaceMethods
-    {
-        SubDFriendlyFit = 1,
-        FromNurbsControlNet = 2
+        public abstract Brep ToBrep();
     }
 
     /// <summary>
@@ -416,18 +321,12 @@ namespace Rhino.Geometry
         /// <summary>Creates an empty mesh.</summary>
         public Mesh()
         {
-            Vertices = new MeshVertexList(this);
-            Faces = new MeshFaceList(this);
             FaceNormals = new MeshFaceNormalList(this);
         }
 
         /// <inheritdoc/>
         public override ObjectType ObjectType => ObjectType.Mesh;
 
-        /// <summary>The vertices.</summary>
-        public MeshVertexList Vertices { get; private set; }
-        /// <summary>The faces.</summary>
-        public MeshFaceList Faces { get; private set; }
         /// <summary>The face normals.</summary>
         public MeshFaceNormalList FaceNormals { get; private set; }
 
@@ -454,12 +353,6 @@ namespace Rhino.Geometry
                 }
             }
             return mesh;
-        }
-
-        /// <summary>Tessellates a sphere.</summary>
-        public static Mesh CreateFromSphere(Sphere sphere, int xCount, int yCount)
-        {
-            return CreateFromSurface(sphere.ToNurbsSurface(), MeshingParameters.Default);
         }
 
         private void AddTriangle(int a, int b, int c)
@@ -569,52 +462,6 @@ namespace Rhino.Geometry
     }
 
     /// <summary>
-    /// The vertices of a mesh.
-    /// </summary>
-    public class MeshVertexList
-    {
-        private readonly Mesh mesh;
-
-        internal MeshVertexList(Mesh mesh)
-        {
-            this.mesh = mesh;
-        }
-
-        /// <summary>Number of vertices.</summary>
-        public int Count => mesh.V.Count;
-
-        /// <summary>Adds a vertex; returns its index.</summary>
-        public int Add(double x, double y, double z)
-        {
-            mesh.V.Add(new Point3d(x, y, z));
-            return mesh.V.Count - 1;
-        }
-    }
-
-    /// <summary>
-    /// The faces of a mesh.
-    /// </summary>
-    public class MeshFaceList
-    {
-        private readonly Mesh mesh;
-
-        internal MeshFaceList(Mesh mesh)
-        {
-            this.mesh = mesh;
-        }
-
-        /// <summary>Number of faces.</summary>
-        public int Count => mesh.F.Count;
-
-        /// <summary>Adds a triangle; returns its index.</summary>
-        public int AddFace(int vertex1, int vertex2, int vertex3)
-        {
-            mesh.F.Add(new[] { vertex1, vertex2, vertex3 });
-            return mesh.F.Count - 1;
-        }
-    }
-
-    /// <summary>
     /// The face normals of a mesh.
     /// </summary>
     public class MeshFaceNormalList
@@ -626,9 +473,6 @@ namespace Rhino.Geometry
         {
             this.mesh = mesh;
         }
-
-        /// <summary>Number of normals.</summary>
-        public int Count => normals.Count;
 
         /// <summary>Normal of a face.</summary>
         public Vector3f this[int index] => normals[index];
@@ -683,8 +527,6 @@ namespace Rhino.Geometry
 
         /// <inheritdoc/>
         public override ObjectType ObjectType => ObjectType.PointSet;
-        /// <summary>Number of points.</summary>
-        public int Count => points.Count;
 
         /// <summary>Adds a point.</summary>
         public void Add(Point3d point)

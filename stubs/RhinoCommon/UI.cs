@@ -31,9 +31,7 @@ namespace Rhino.UI
     /// </summary>
     public enum ShowMessageButton
     {
-        OK = 0,
-        OKCancel = 1,
-        YesNo = 4
+        OK = 0
     }
 
     /// <summary>
@@ -41,10 +39,7 @@ namespace Rhino.UI
     /// </summary>
     public enum ShowMessageIcon
     {
-        None = 0,
-        Error = 16,
-        Warning = 48,
-        Information = 64
+        Error = 16
     }
 
     /// <summary>
@@ -52,9 +47,7 @@ namespace Rhino.UI
     /// </summary>
     public enum ShowMessageResult
     {
-        None = 0,
-        OK = 1,
-        Cancel = 2
+        OK = 1
     }
 
     /// <summary>
@@ -69,13 +62,7 @@ namespace Rhino.UI
             return ShowMessageResult.OK;
         }
 
-        /// <summary>Shows a message: printed on the command line.</summary>
-        public static ShowMessageResult ShowMessage(string message, string title)
-        {
-            return ShowMessage(message, title, ShowMessageButton.OK, ShowMessageIcon.None);
-        }
-
-        /// <summary>Shows a context menu (empty names are separators; modes 1 and 3 are disabled) and returns the index of the item chosen by name or index, -1 when none.</summary>
+        /// <summary>Shows a context menu (empty names are separators; modes 1 and 3 are disabled) and returns the index of the item chosen, -1 when none.</summary>
         public static int ShowContextMenu(IEnumerable<string> items, System.Drawing.Point screenPoint, IEnumerable<int> modes)
         {
             List<string> names = items.ToList();
@@ -84,9 +71,7 @@ namespace Rhino.UI
             {
                 RhinoApp.WriteLine(string.IsNullOrEmpty(names[i]) ? "  ----" : string.Format("  {0}: {1}", i, names[i]));
             }
-            string line = RhinoApp.ReadLine("Menu item");
-            int chosen = names.FindIndex(n => !string.IsNullOrEmpty(n) && string.Equals(n, line?.Trim(), StringComparison.OrdinalIgnoreCase));
-            if (chosen < 0 && !int.TryParse(line, out chosen))
+            if (!int.TryParse(RhinoApp.ReadLine("Menu item"), out int chosen))
             {
                 return -1;
             }

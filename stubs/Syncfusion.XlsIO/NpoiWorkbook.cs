@@ -17,17 +17,26 @@ namespace Syncfusion.XlsIO
     {
         private readonly List<NpoiWorkbook> workbooks = new List<NpoiWorkbook>();
 
-        public ExcelVersion DefaultVersion { get; set; } = ExcelVersion.Excel97to2003;
+        /// <summary>
+        /// The default file version of new workbooks (every one is written as .xlsx).
+        /// </summary>
+        public ExcelVersion DefaultVersion { get; set; }
 
+        /// <summary>
+        /// The workbooks of the application, which it keeps itself.
+        /// </summary>
         public IWorkbooks Workbooks
         {
             get { return this; }
         }
 
+        /// <summary>
+        /// Creates a new workbook with the given number of worksheets (Sheet1, Sheet2, ...).
+        /// </summary>
         public IWorkbook Create(int numberOfSheets)
         {
             NpoiWorkbook workbook = new NpoiWorkbook(numberOfSheets);
-            this.workbooks.Add(workbook);
+            workbooks.Add(workbook);
             return workbook;
         }
 
@@ -36,9 +45,11 @@ namespace Syncfusion.XlsIO
         /// </summary>
         public void Close()
         {
-            foreach (NpoiWorkbook workbook in this.workbooks)
+            foreach (NpoiWorkbook workbook in workbooks)
+            {
                 workbook.Book.Close();
-            this.workbooks.Clear();
+            }
+            workbooks.Clear();
         }
     }
 
@@ -50,11 +61,16 @@ namespace Syncfusion.XlsIO
         private readonly List<NpoiWorksheet> sheets = new List<NpoiWorksheet>();
         private readonly Dictionary<int, ICellStyle> fillStyles = new Dictionary<int, ICellStyle>();
 
+        /// <summary>
+        /// Creates a workbook with the given number of worksheets.
+        /// </summary>
         public NpoiWorkbook(int numberOfSheets)
         {
-            this.Book = new XSSFWorkbook();
+            Book = new XSSFWorkbook();
             for (int i = 1; i <= numberOfSheets; i++)
-                this.sheets.Add(new NpoiWorksheet(this, this.Book.CreateSheet("Sheet" + i)));
+            {
+                sheets.Add(new NpoiWorksheet(this, Book.CreateSheet("Sheet" + i)));
+            }
         }
 
         /// <summary>
@@ -62,21 +78,30 @@ namespace Syncfusion.XlsIO
         /// </summary>
         public XSSFWorkbook Book { get; }
 
+        /// <summary>
+        /// The worksheets of the workbook, which it keeps itself.
+        /// </summary>
         public IWorksheets Worksheets
         {
             get { return this; }
         }
 
+        /// <summary>
+        /// The worksheet at the given zero-based index.
+        /// </summary>
         public IWorksheet this[int index]
         {
-            get { return this.sheets[index]; }
+            get { return sheets[index]; }
         }
 
+        /// <summary>
+        /// Saves the workbook to the given file (written as .xlsx).
+        /// </summary>
         public void SaveAs(string fileName)
         {
             using (FileStream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write))
             {
-                this.Book.Write(stream, true);
+                Book.Write(stream, true);
             }
         }
 
@@ -87,12 +112,12 @@ namespace Syncfusion.XlsIO
         {
             int rgb = color.ToArgb() & 0xFFFFFF;
             ICellStyle style;
-            if (!this.fillStyles.TryGetValue(rgb, out style))
+            if (!fillStyles.TryGetValue(rgb, out style))
             {
-                XSSFCellStyle fill = (XSSFCellStyle)this.Book.CreateCellStyle();
+                XSSFCellStyle fill = (XSSFCellStyle)Book.CreateCellStyle();
                 fill.SetFillForegroundColor(new XSSFColor(new byte[] { color.R, color.G, color.B }));
                 fill.FillPattern = FillPattern.SolidForeground;
-                this.fillStyles[rgb] = fill;
+                fillStyles[rgb] = fill;
                 style = fill;
             }
             return style;
@@ -107,24 +132,33 @@ namespace Syncfusion.XlsIO
         private readonly NpoiWorkbook workbook;
         private readonly ISheet sheet;
 
+        /// <summary>
+        /// A worksheet of a workbook.
+        /// </summary>
         public NpoiWorksheet(NpoiWorkbook workbook, ISheet sheet)
         {
             this.workbook = workbook;
             this.sheet = sheet;
         }
 
+        /// <summary>
+        /// The cell with the given A1-style name, such as "B12".
+        /// </summary>
         public IRange this[string name]
         {
             get
             {
                 CellReference reference = new CellReference(name);
-                return new NpoiRange(this.workbook, this.sheet, reference.Row, reference.Col);
+                return new NpoiRange(workbook, sheet, reference.Row, reference.Col);
             }
         }
 
+        /// <summary>
+        /// Fits the width of the given one-based column to its contents.
+        /// </summary>
         public void AutofitColumn(int column)
         {
-            this.sheet.AutoSizeColumn(column - 1);
+            sheet.AutoSizeColumn(column - 1);
         }
     }
 
@@ -138,6 +172,9 @@ namespace Syncfusion.XlsIO
         private readonly int row;
         private readonly int column;
 
+        /// <summary>
+        /// The cell at a zero-based row and column of a sheet.
+        /// </summary>
         public NpoiRange(NpoiWorkbook workbook, ISheet sheet, int row, int column)
         {
             this.workbook = workbook;
@@ -146,30 +183,42 @@ namespace Syncfusion.XlsIO
             this.column = column;
         }
 
+        /// <summary>
+        /// Stores a string value in the cell.
+        /// </summary>
         public string Text
         {
-            set { this.GetCell().SetCellValue(value); }
+            set { GetCell().SetCellValue(value); }
         }
 
+        /// <summary>
+        /// Stores a numeric value in the cell.
+        /// </summary>
         public double Number
         {
-            set { this.GetCell().SetCellValue(value); }
+            set { GetCell().SetCellValue(value); }
         }
 
+        /// <summary>
+        /// The style of the cell, kept by the cell itself.
+        /// </summary>
         public IStyle CellStyle
         {
             get { return this; }
         }
 
+        /// <summary>
+        /// Fills the cell with the colour as a solid fill.
+        /// </summary>
         public Color Color
         {
-            set { this.GetCell().CellStyle = this.workbook.FillStyle(value); }
+            set { GetCell().CellStyle = workbook.FillStyle(value); }
         }
 
         private ICell GetCell()
         {
-            IRow sheetRow = this.sheet.GetRow(this.row) ?? this.sheet.CreateRow(this.row);
-            return sheetRow.GetCell(this.column) ?? sheetRow.CreateCell(this.column);
+            IRow sheetRow = sheet.GetRow(row) ?? sheet.CreateRow(row);
+            return sheetRow.GetCell(column) ?? sheetRow.CreateCell(column);
         }
     }
 }

@@ -11,18 +11,8 @@ namespace Syncfusion.XlsIO
     /// </summary>
     public enum ExcelVersion
     {
-        /// <summary>Excel 97 to 2003 (.xls).</summary>
-        Excel97to2003,
         /// <summary>Excel 2007 (.xlsx).</summary>
-        Excel2007,
-        /// <summary>Excel 2010 (.xlsx).</summary>
-        Excel2010,
-        /// <summary>Excel 2013 (.xlsx).</summary>
-        Excel2013,
-        /// <summary>Excel 2016 (.xlsx).</summary>
-        Excel2016,
-        /// <summary>The latest .xlsx format.</summary>
-        Xlsx
+        Excel2007
     }
 
     /// <summary>
@@ -37,7 +27,7 @@ namespace Syncfusion.XlsIO
         /// </summary>
         public IApplication Excel
         {
-            get { return this.excel; }
+            get { return excel; }
         }
 
         /// <summary>
@@ -45,7 +35,7 @@ namespace Syncfusion.XlsIO
         /// </summary>
         public void Dispose()
         {
-            this.excel.Close();
+            excel.Close();
         }
     }
 
