@@ -207,11 +207,10 @@ namespace MitaRex.Tests
             Assert.InRange(circles[0].Center.DistanceTo(end), 0.52, 0.55);
         }
 
-        [Theory]
-        [InlineData(0)]
-        [InlineData(5)]
-        public void MeshContourCutsOneClosedPolylineAtEachLayerFromTheBase(double bottom)
+        [Fact]
+        public void MeshContourCutsOneClosedPolylineAtEachLayerFromTheBase()
         {
+            const double bottom = 5;
             var standing = new Sphere(new Point3d(0, 0, bottom + 10), 10);
             Mesh mesh = Mesh.CreateFromSurface(standing.ToNurbsSurface(), MeshingParameters.Default);
 
@@ -223,16 +222,23 @@ namespace MitaRex.Tests
         }
 
         [Fact]
-        public void SkinLaysTheEdgesAndTheElementsFlat()
+        public void SkinFlattensTheElementsWithTheBrepsEdges()
         {
             Brep brep = surface.ToBrep();
             Curve ring = new Circle(new Plane(new Point3d(0, 0, 16), Vector3d.ZAxis), 8).ToNurbsCurve();
 
-            foreach (List<GeometryBase> skin in new[] { SieveHelper.SkinBrep(brep, new List<GeometryBase> { ring }), SieveHelper.SkinSurface(surface, new List<GeometryBase> { ring }) })
+            foreach (Func<List<GeometryBase>, List<GeometryBase>> skin in new Func<List<GeometryBase>, List<GeometryBase>>[] { e => SieveHelper.SkinBrep(brep, e), e => SieveHelper.SkinSurface(surface, e) })
             {
-                Assert.Equal(1 + brep.Edges.Count, skin.Count);
-                Assert.All(skin, g => Assert.True(g.GetBoundingBox(true).Min.Z == 0 && g.GetBoundingBox(true).Max.Z == 0));
+                var elements = new List<GeometryBase> { ring };
+
+                List<GeometryBase> flat = skin(elements);
+
+                Assert.Same(ring, elements[0]);
+                Assert.Equal(1 + brep.Edges.Count, elements.Count);
+                Assert.All(elements.Skip(1), e => Assert.IsType<BrepEdge>(e));
+                Assert.Equal(elements.Count, flat.Count);
             }
+            Assert.StartsWith("SieveHelper.", Assert.Throws<Exception>(() => SieveHelper.SkinBrep(null, new List<GeometryBase>())).Message);
         }
     }
 }

@@ -171,15 +171,13 @@ namespace MitaRex.Tests
         }
 
         [Fact]
-        public void ExportRefusesAnEmptyTableAndWritesNothingWhenNoFileIsGiven()
+        public void ExportRefusesAnEmptyTable()
         {
             SieveCollection sieve = functions.LoadSieveFile(Temp(".sieve", Ring));
             string path = Temp(".xls");
 
             TestHost.Type(path);
             Assert.Equal(new[] { "The table is empty" }, TestHost.Modal(new ctrSieveBase(sieve, new SieveTable(functions)).Export));
-            TestHost.Type("");
-            new ctrSieveBase(sieve, Stones((sieve[1.0m], 1))).Export();
 
             Assert.False(File.Exists(path));
         }

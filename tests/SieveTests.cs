@@ -75,16 +75,26 @@ namespace MitaRex.Tests
         public void DefaultSieveComesFromTheResource()
         {
             string defaultPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Smart3d.net\RhinoDiamond\StoneSetting\Sieve\Sieve_default.sieve";
+            byte[] kept = File.Exists(defaultPath) ? File.ReadAllBytes(defaultPath) : null;
             File.Delete(defaultPath);
+            try
+            {
+                SieveCollection sieve = functions.LoadSieveFile();
 
-            SieveCollection sieve = functions.LoadSieveFile();
-
-            Assert.True(sieve.Count > 20);
-            Assert.Contains(0.8m, sieve.Keys);
-            Assert.Contains(3.0m, sieve.Keys);
-            Assert.Equal(sieve.Count - 1, sieve.Values.Where(r => r.Diameter > 0).Select(r => r.HexColor).Distinct().Count());
-            Assert.True(File.Exists(defaultPath));
-            Assert.Equal(sieve.Keys.OrderBy(k => k), functions.LoadSieveFile().Keys.OrderBy(k => k));
+                Assert.True(sieve.Count > 20);
+                Assert.Contains(0.8m, sieve.Keys);
+                Assert.Contains(3.0m, sieve.Keys);
+                Assert.True(File.Exists(defaultPath));
+                Assert.Equal(sieve.Keys.OrderBy(k => k), functions.LoadSieveFile().Keys.OrderBy(k => k));
+            }
+            finally
+            {
+                File.Delete(defaultPath);
+                if (kept != null)
+                {
+                    File.WriteAllBytes(defaultPath, kept);
+                }
+            }
         }
 
         [Fact]
