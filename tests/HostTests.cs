@@ -256,6 +256,14 @@ namespace MitaRex.Tests
             several.Select(1);
             several.Select(0);
             Assert.Equal(new[] { 0, 2 }, several.GetItemModes());
+
+            foreach (MenuGroup empty in new MenuGroup[] { new MenuButtonGroup(), new MenuTextGroup() })
+            {
+                empty.Add(new MenuObject { Name = "First" });
+                empty.Add(new MenuObject { Name = "Second" });
+                empty.Add(new MenuObject { Name = "Third" });
+                Assert.Equal(new[] { "First", "Second", "Third", "" }, empty.GetItemNames());
+            }
         }
     }
 }

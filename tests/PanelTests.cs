@@ -99,7 +99,7 @@ namespace MitaRex.Tests
 
         private void EnglishAndItalian()
         {
-            Lang(here, "EN", "English", "LangPanel.checkBox1", "Remember");
+            Lang(here, "EN", "English", "LangPanel.checkBox1", "Remember", "comboBox1.0", "Round", "comboBox1.1", "Oval", "plugin_restart", Restart);
             Lang(here, "IT", "Italiano", "LangPanel.checkBox1", "Ricorda", "plugin_restart", "Riavvia il plug-in.");
         }
 
@@ -119,6 +119,7 @@ namespace MitaRex.Tests
         private class LangPanel : S3dFrmLanguage
         {
             public ComboBox Languages;
+            public ComboBox Shapes;
             public TextBox Box;
             public CheckBox Check;
             public NumericUpDown Number;
@@ -131,10 +132,11 @@ namespace MitaRex.Tests
             {
                 Name = "LangPanel";
                 TranslationsList = Languages = new ComboBox { Name = "cmbLanguage", DropDownStyle = ComboBoxStyle.DropDownList };
+                Shapes = new ComboBox { Name = "comboBox1" };
                 Box = new TextBox { Name = "textBox1" };
                 Check = new CheckBox { Name = "checkBox1", Text = "checkBox1" };
                 Number = new NumericUpDown { Name = "numericUpDown1", DecimalPlaces = 1 };
-                Controls.AddRange(new Control[] { Languages, Box, Check, Number, new Label { Name = "label1" } });
+                Controls.AddRange(new Control[] { Languages, Shapes, Box, Check, Number, new Label { Name = "label1" } });
             }
 
             public void Close()
@@ -219,6 +221,8 @@ namespace MitaRex.Tests
         {
             EnglishAndItalian();
             var first = new LangPanel(plugIn);
+            Assert.Equal("Remember", first.Check.Text);
+            Assert.Equal(new[] { "Round", "Oval" }, first.Shapes.Items.Cast<string>());
             first.Box.Text = "Anello";
             first.Check.Checked = true;
             first.Number.Value = 2.5m;

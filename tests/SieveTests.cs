@@ -17,6 +17,7 @@ namespace MitaRex.Tests
     {
         private readonly SieveFunctions functions;
         private readonly RhinoDoc doc = RhinoDoc.ActiveDoc;
+        private Plane stonePlane = Plane.WorldXY;
 
         public SieveTests()
         {
@@ -35,8 +36,8 @@ namespace MitaRex.Tests
         {
             int layer = functions.GetLayerIndex(doc, row);
             var center = new Point3d(x, 0, 0);
-            Guid circle = functions.CreateCircleId(doc, Plane.WorldXY, center, (double)row.Diameter / 2, layer);
-            Guid hatch = HatchHelper.FillCircle(doc, new Circle(Plane.WorldXY, center, (double)row.Diameter / 2), layer);
+            Guid circle = functions.CreateCircleId(doc, stonePlane, center, (double)row.Diameter / 2, layer);
+            Guid hatch = HatchHelper.FillCircle(doc, new Circle(stonePlane, center, (double)row.Diameter / 2), layer);
             Guid text = functions.CreateTextDotId(doc, center, SieveHelper.FromHex(row.HexColor), row.Diameter.ToString());
             table.Add(row, circle, hatch, text);
             return table.FindStone(circle);
@@ -143,6 +144,13 @@ namespace MitaRex.Tests
             Assert.Null(doc.Objects.FindId(gone.Hatch));
             Assert.False(functions.FindDiamLayer(doc, out Layer _, 1.0m));
             Assert.False(table.RemoveEmpty(doc));
+
+            AddStone(table, sieve[1.0m], 6);
+            SieveCollection coarse = functions.LoadSieveFile(WriteSieve("\"0.9\";\"0.004\";\"Round\";\"-1\";\"5\"", "\"2.0\";\"0.03\";\"Round\";\"-1\";\"30\""));
+            table.UpdateTable(coarse, true, 0);
+            Assert.Equal(new[] { coarse[0.9m] }, table.Rows.Select(r => r.Row));
+            Assert.Equal(3u, table.Rows[0].Quantity);
+            Assert.All(table.Rows[0].Stones, s => Assert.True(((Curve)doc.Objects.FindId(s.Circle).Geometry).TryGetCircle(out Circle c) && c.Radius == 0.45));
         }
 
         [Fact]
@@ -150,7 +158,8 @@ namespace MitaRex.Tests
         {
             functions.CurrLayerName = "008 Texts";
             SieveCollection sieve = ThreeRows();
-            var table = new SieveTable(functions) { plane = Plane.WorldXY };
+            var table = new SieveTable(functions);
+            stonePlane = new Plane(Point3d.Origin, new Vector3d(0, 1, 1));
             Stone small = AddStone(table, sieve[1.0m], 0);
             AddStone(table, sieve[2.0m], 3);
             List<int> layers = functions.CreateTextLayers(doc);
@@ -159,6 +168,7 @@ namespace MitaRex.Tests
 
             Assert.Equal(new[] { "Diameter", "Carats", "Description", "Price", "Category" }, layers.Select(i => doc.Layers[i].Name));
             Assert.All(layers, i => Assert.Equal(2, doc.Objects.FindByLayer(doc.Layers[i]).Length));
+            Assert.All(layers.SelectMany(i => doc.Objects.FindByLayer(doc.Layers[i])), o => Assert.True(((TextEntity)o.Geometry).Plane.YAxis.Equals(stonePlane.YAxis) && ((TextEntity)o.Geometry).Plane.ZAxis.Equals(stonePlane.ZAxis)));
             Assert.Equal(new[] { "0", "1" }, doc.Objects.FindByLayer(doc.Layers[layers[4]]).Select(o => ((TextEntity)o.Geometry).PlainText).OrderBy(t => t));
             table.Rows[0].ChangeText(doc, "AB");
             Assert.Equal("AB", ((TextEntity)doc.Objects.FindId(small.Text).Geometry).PlainText);

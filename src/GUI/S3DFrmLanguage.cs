@@ -297,8 +297,8 @@ namespace MitaRex.GUI
             if (Control is S3dFrmLanguage)
             {
                 string currentLanguage;
-                GetValue<string>(nameof(CurrentLanguage), out currentLanguage);
-                CurrentLanguage = currentLanguage;
+                if (GetValue<string>(nameof(CurrentLanguage), out currentLanguage))
+                    CurrentLanguage = currentLanguage;
 
                 if (!String.IsNullOrEmpty(CurrentLanguage))
                 {

@@ -55,7 +55,7 @@ namespace MitaRex.StoneSetting.Sieve
         /// <summary>
         /// Creates a new MenuGroup.
         /// </summary>
-        public MenuGroup() { _Items = new List<MenuObject>(); }
+        public MenuGroup() { _Items = new List<MenuObject>(); Clear(); }
 
         /// <summary>
         /// Creates a new MenuGroup from names with identical display modes.

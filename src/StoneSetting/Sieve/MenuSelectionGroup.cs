@@ -35,8 +35,7 @@ namespace MitaRex.StoneSetting.Sieve
         {
             LineBreak = lineBreak;
 
-            if (LineBreak)
-                Add(new MenuObject { Name = string.Empty, Mode = 0 });
+            Clear();
 
             for (int i = 0; i < names.Count; i++)
             {

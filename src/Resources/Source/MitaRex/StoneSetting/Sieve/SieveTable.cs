@@ -15,7 +15,7 @@ namespace MitaRex.StoneSetting.Sieve
         /// <summary>
         /// The text plane, defined by the first diamond's.
         /// </summary>
-        public Plane plane;
+        public Plane plane = Plane.WorldXY;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SieveTable"/> class.
@@ -809,7 +809,7 @@ namespace MitaRex.StoneSetting.Sieve
             try
             {
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
-                foreach (SieveTableRow stableRow in Rows)
+                foreach (SieveTableRow stableRow in Rows.ToList())
                 {
                     decimal diam = stableRow.Row.Diameter;
                     if (sieve.ContainsKey(diam))
@@ -820,7 +820,7 @@ namespace MitaRex.StoneSetting.Sieve
                     {
                         stableRow.Row = sieve[sieve.Values.Where(r => r.Diameter < diam).Max(r => r.Diameter)];
                     }
-                    foreach (Stone stone in stableRow.Stones)
+                    foreach (Stone stone in stableRow.Stones.ToList())
                     {
                         UpdateStone(doc, stone, stableRow.Row, textDot, textType);
                     }
