@@ -128,6 +128,19 @@ namespace MitaRex.Tests
 
             Assert.Equal(3, drawn.Id.LoadPointsList(CurveInterpolationOnSurface._POINTS_).Count);
             Assert.True(((Curve)drawn.Geometry).PointAtEnd.DistanceTo(Picks[2]) < 0.05);
+
+            var curves = new List<Curve>();
+            EventHandler<RhinoObjectEventArgs> record = (s, e) => curves.Add(e.TheObject.Geometry as Curve);
+            RhinoDoc.AddRhinoObject += record;
+            try
+            {
+                Draw(RhinoDoc.ActiveDoc.Objects.AddMesh(BallMesh()), "\u001a", "LineType", "Polyline");
+            }
+            finally
+            {
+                RhinoDoc.AddRhinoObject -= record;
+            }
+            Assert.All(curves.Skip(2), c => Assert.IsType<PolyCurve>(c));
         }
 
         // A meridian arc of 18 mm rising from near the bottom of the ball.

@@ -264,6 +264,16 @@ namespace MitaRex.Tests
                 empty.Add(new MenuObject { Name = "Third" });
                 Assert.Equal(new[] { "First", "Second", "Third", "" }, empty.GetItemNames());
             }
+
+            var inserted = new MenuButtonGroup();
+            inserted.Insert(0, new MenuObject { Name = "B" });
+            inserted.Insert(inserted.Count - 1, new MenuObject { Name = "C" });
+            inserted.Insert(inserted.Count, new MenuObject { Name = "D" });
+            inserted.Insert(0, new MenuObject { Name = "A" });
+            Assert.Equal(new[] { "A", "B", "C", "D", "" }, inserted.GetItemNames());
+
+            var checkedButtons = new MenuButtonGroup(new List<string> { "Add", "Move", "Delete" }, new List<int> { 2, 3, 1 });
+            Assert.Equal(new[] { 0, 1, 1, 0 }, checkedButtons.GetItemModes());
         }
     }
 }

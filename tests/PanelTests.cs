@@ -120,6 +120,7 @@ namespace MitaRex.Tests
         {
             public ComboBox Languages;
             public ComboBox Shapes;
+            public ListBox Sizes;
             public TextBox Box;
             public CheckBox Check;
             public NumericUpDown Number;
@@ -133,10 +134,13 @@ namespace MitaRex.Tests
                 Name = "LangPanel";
                 TranslationsList = Languages = new ComboBox { Name = "cmbLanguage", DropDownStyle = ComboBoxStyle.DropDownList };
                 Shapes = new ComboBox { Name = "comboBox1" };
+                Shapes.Items.AddRange(new object[] { "Round", "Oval" });
+                Sizes = new ListBox { Name = "listBox1" };
+                Sizes.Items.Add("small");
                 Box = new TextBox { Name = "textBox1" };
                 Check = new CheckBox { Name = "checkBox1", Text = "checkBox1" };
                 Number = new NumericUpDown { Name = "numericUpDown1", DecimalPlaces = 1 };
-                Controls.AddRange(new Control[] { Languages, Shapes, Box, Check, Number, new Label { Name = "label1" } });
+                Controls.AddRange(new Control[] { Languages, Shapes, Sizes, Box, Check, Number, new Label { Name = "label1" } });
             }
 
             public void Close()
@@ -226,6 +230,7 @@ namespace MitaRex.Tests
             first.Box.Text = "Anello";
             first.Check.Checked = true;
             first.Number.Value = 2.5m;
+            first.Shapes.SelectedIndex = 1;
             first.Close();
 
             var panel = new LangPanel(plugIn);
@@ -234,6 +239,7 @@ namespace MitaRex.Tests
             Assert.Equal("Anello", panel.Box.Text);
             Assert.True(panel.Check.Checked);
             Assert.Equal(2.5m, panel.Number.Value);
+            Assert.Equal(1, panel.Shapes.SelectedIndex);
             Assert.Equal("Remember", panel.Check.Text);
         }
 
@@ -249,6 +255,7 @@ namespace MitaRex.Tests
             var panel = new LangPanel(plugIn);
             Assert.Equal("Italiano", panel.Languages.Text);
             Assert.Equal("Ricorda", panel.Check.Text);
+            Assert.Equal(new[] { "Round", "Oval", "small" }, panel.Shapes.Items.Cast<string>().Concat(panel.Sizes.Items.Cast<string>()));
             Assert.Equal(new[] { "Riavvia il plug-in." }, TestHost.Modal(() => panel.Languages.Text = "English"));
         }
 

@@ -64,12 +64,22 @@ namespace MitaRex.Tests
             Assert.Same(sieve[1.0m], sieve.Sieve(1.4m));
             Assert.Same(sieve[1.5m], sieve.Sieve(1.5m));
 
-            SieveFunctions.SaveSieveFile(path, sieve, System.Drawing.Color.White);
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("it-IT");
+            try
+            {
+                SieveFunctions.SaveSieveFile(path, sieve, System.Drawing.Color.White);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal("\"[basecolor]\";\"-1\";\"\";\"\"", File.ReadAllLines(path).Last());
             SieveCollection again = functions.LoadSieveFile(path);
             Assert.Equal(sieve.Keys.OrderBy(k => k), again.Keys.OrderBy(k => k));
             Assert.Equal(sieve[1.5m].Description, again[1.5m].Description);
             Assert.Equal(sieve[1.0m].HexColor, again[1.0m].HexColor);
+            Assert.Equal(sieve[1.5m].Carats, again[1.5m].Carats);
         }
 
         [Fact]
@@ -151,6 +161,10 @@ namespace MitaRex.Tests
             Assert.Equal(new[] { coarse[0.9m] }, table.Rows.Select(r => r.Row));
             Assert.Equal(3u, table.Rows[0].Quantity);
             Assert.All(table.Rows[0].Stones, s => Assert.True(((Curve)doc.Objects.FindId(s.Circle).Geometry).TryGetCircle(out Circle c) && c.Radius == 0.45));
+
+            Assert.True(table.UpdateStone(doc, moved, coarse[2.0m], true, 5));
+            Assert.True(((Curve)doc.Objects.FindId(moved.Circle).Geometry).TryGetCircle(out Circle none) && none.Radius == 1.0);
+            Assert.Null(doc.Objects.FindId(moved.Text));
         }
 
         [Fact]
@@ -165,6 +179,7 @@ namespace MitaRex.Tests
             List<int> layers = functions.CreateTextLayers(doc);
 
             table.CreateAllText(doc, layers, false);
+            table.CreateAllText(doc, layers, false);
 
             Assert.Equal(new[] { "Diameter", "Carats", "Description", "Price", "Category" }, layers.Select(i => doc.Layers[i].Name));
             Assert.All(layers, i => Assert.Equal(2, doc.Objects.FindByLayer(doc.Layers[i]).Length));
@@ -172,6 +187,9 @@ namespace MitaRex.Tests
             Assert.Equal(new[] { "0", "1" }, doc.Objects.FindByLayer(doc.Layers[layers[4]]).Select(o => ((TextEntity)o.Geometry).PlainText).OrderBy(t => t));
             table.Rows[0].ChangeText(doc, "AB");
             Assert.Equal("AB", ((TextEntity)doc.Objects.FindId(small.Text).Geometry).PlainText);
+            double height = ((TextEntity)doc.Objects.FindId(small.Text).Geometry).TextHeight;
+            small.ChangeText(doc, string.Empty);
+            Assert.Equal(height, ((TextEntity)doc.Objects.FindId(small.Text).Geometry).TextHeight);
 
             SieveTable clone = table.Clone();
             SieveCollection other = functions.LoadSieveFile(WriteSieve("\"0.9\";\"0.004\";\"Old\";\"-1\";\"5\"", "\"2.0\";\"0.031\";\"Old\";\"-1\";\"31\""));
@@ -180,7 +198,13 @@ namespace MitaRex.Tests
             Assert.Same(sieve[1.0m], table.Rows[0].Row);
             Assert.Equal(small.Circle, clone.Rows[0].Stones[0].Circle);
 
+            Assert.True(table.UpdateStone(doc, small, sieve[1.5m], false, 0));
+            Assert.Equal(doc.Objects.FindId(small.Circle).Attributes.LayerIndex, doc.Objects.FindId(small.Text).Attributes.LayerIndex);
+            Assert.True(table.UpdateStone(doc, small, sieve[2.0m], false, 5, Vector3d.YAxis));
+            Assert.True(((Curve)doc.Objects.FindId(small.Circle).Geometry).TryGetCircle(out Circle none) && none.Radius == 1.0);
+
             table.ClearAll(doc);
+            Assert.All(layers, i => Assert.Empty(doc.Objects.FindByLayer(doc.Layers[i])));
             Assert.Empty(table.Rows);
             Assert.NotNull(doc.Objects.FindId(small.Circle));
             Assert.Null(doc.Objects.FindId(small.Hatch));
@@ -220,6 +244,8 @@ namespace MitaRex.Tests
             Assert.Equal(new[] { 4, -1, -1 }, new[] { "Map_4", "Plan_4", "Map_x" }.Select(functions.GetPageNumber));
             functions.CurrLayerName = "Ring";
             Assert.Equal(-1, functions.GetSieveNumber());
+            functions.CurrLayerName = "AB";
+            Assert.Equal(-1, functions.GetSieveNumber());
         }
 
         [Fact]
@@ -233,6 +259,10 @@ namespace MitaRex.Tests
             AddStone(table, sieve[2.0m], 3);
             Layer objects = functions.CreateNewLayer(doc, Color.Gray, "objects", "Map ");
             Layer texts = functions.CreateNewLayer(doc, Color.Gray, "text", "Map ");
+            Assert.Equal(objects.Index, functions.CreateNewLayerIndex(doc, Color.Gray, "objects", "Map "));
+            var shortName = new Layer { Name = "AB" };
+            doc.Layers.Add(shortName);
+            doc.Layers.Add(new Layer { Name = "Child", ParentLayerId = shortName.Id });
             Layer stones = functions.GetLayer(doc, sieve[1.0m]);
 
             functions.CreateMap(doc);

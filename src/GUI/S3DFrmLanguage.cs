@@ -192,8 +192,7 @@ namespace MitaRex.GUI
                 List<string> Captions = new List<string>();
                 int ItemIndex = 0;
                 string Caption = String.Empty;
-
-                (Control as ComboBox).Items.Clear();
+                string Restored = Control.Text;
 
                 do
                 {
@@ -202,14 +201,18 @@ namespace MitaRex.GUI
                         Captions.Add(Caption);
                 }
                 while (!String.IsNullOrEmpty(Caption));
-                (Control as ComboBox).Items.AddRange(Captions.ToArray());
+                if (Captions.Count > 0)
+                {
+                    (Control as ComboBox).Items.Clear();
+                    (Control as ComboBox).Items.AddRange(Captions.ToArray());
+                    Control.Text = Restored;
+                }
             }
             else if(Control is ListBox)
             {
                 List<string> Captions = new List<string>();
                 int ItemIndex = 0;
                 string Caption = String.Empty;
-                (Control as ListBox).Items.Clear();
 
                 do
                 {
@@ -218,7 +221,11 @@ namespace MitaRex.GUI
                         Captions.Add(Caption);
                 }
                 while (!String.IsNullOrEmpty(Caption));
-                (Control as ListBox).Items.AddRange(Captions.ToArray());
+                if (Captions.Count > 0)
+                {
+                    (Control as ListBox).Items.Clear();
+                    (Control as ListBox).Items.AddRange(Captions.ToArray());
+                }
             }
             else
             {

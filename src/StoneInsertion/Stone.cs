@@ -1,6 +1,7 @@
 using Rhino;
 using Rhino.Geometry;
 using System;
+using System.Collections.Generic;
 using Rhino.DocObjects;
 
 namespace MitaRex.StoneSetting.Sieve
@@ -21,6 +22,7 @@ namespace MitaRex.StoneSetting.Sieve
         public Guid Circle { get; set; }
         public Guid Hatch { get; set; }
         public Guid Text { get; set; }
+        public List<Guid> Texts { get; } = new List<Guid>();
 
         #endregion
 
@@ -36,6 +38,7 @@ namespace MitaRex.StoneSetting.Sieve
                 doc.Objects.Delete(doc.Objects.FindId(Circle));
                 doc.Objects.Delete(doc.Objects.FindId(Hatch));
                 doc.Objects.Delete(doc.Objects.FindId(Text));
+                DeleteTexts(doc);
             }
             catch (Exception ex)
             {
@@ -53,6 +56,7 @@ namespace MitaRex.StoneSetting.Sieve
             {
                 doc.Objects.Delete(doc.Objects.FindId(Hatch));
                 doc.Objects.Delete(doc.Objects.FindId(Text));
+                DeleteTexts(doc);
 
                 Hatch = Guid.Empty;
                 Text = Guid.Empty;
@@ -60,6 +64,25 @@ namespace MitaRex.StoneSetting.Sieve
             catch (Exception ex)
             {
                 throw new Exception("Stone.Clear(): " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the texts that the stone keeps beside its own text.
+        /// </summary>
+        public void DeleteTexts(RhinoDoc doc)
+        {
+            try
+            {
+                foreach (Guid id in Texts)
+                {
+                    doc.Objects.Delete(id, true);
+                }
+                Texts.Clear();
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("Stone.DeleteTexts(): " + ex.Message);
             }
         }
 
@@ -79,7 +102,7 @@ namespace MitaRex.StoneSetting.Sieve
                 hatchObj.CommitChanges();
 
                 RhinoObject textObj = doc.Objects.FindId(Text);
-                if (SieveHelper.IsTextDot(textObj, out TextDot _))
+                if (SieveHelper.IsTextDot(textObj, out TextDot _) || SieveHelper.IsText(textObj, out TextEntity _))
                 {
                     textObj.Attributes.LayerIndex = layerIndex;
                     textObj.CommitChanges();
@@ -164,7 +187,7 @@ namespace MitaRex.StoneSetting.Sieve
                         newTextHeightFactor /= 2.0;
                     }
 
-                    if (oldLength == 1 && text.Length == 1)
+                    if ((oldLength == 1 && text.Length == 1) || text.Length == 0)
                     {
                         newTextHeightFactor = 1.0;
                     }

@@ -108,7 +108,7 @@ namespace MitaRex.Helpers
 
             plane = default(Plane);
 
-            crv.IsPlanar(0.00000000023283064365386963);
+            crv.TryGetPlane(out plane, 0.00000000023283064365386963);
             if (plane.ZAxis.Z < 0.0)
             {
                 return false;

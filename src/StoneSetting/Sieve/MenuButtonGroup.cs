@@ -32,6 +32,7 @@ namespace MitaRex.StoneSetting.Sieve
         public MenuButtonGroup(List<string> names, List<int> modes, bool lineBreak = true) : base(names, modes, lineBreak)
         {
             GroupChanged += new EventHandler<GroupChangedEventArgs>(MouseButtonGroup_DisableSelection);
+            MouseButtonGroup_DisableSelection(this, new GroupChangedEventArgs { Group = this });
         }
 
         /// <summary>

@@ -215,8 +215,8 @@ namespace MitaRex.StoneSetting.Sieve
         public int IndexOf(MenuObject item) { return _IItems.IndexOf(item); }
 
         /// <summary>
-        /// Inserts an item at a specified index, or one previous if inserting
-        /// at the index of the last item while a line break exists.
+        /// Inserts an item at a specified index, or before the line break if inserting
+        /// at the end of the group while a line break exists.
         /// </summary>
         /// <param name="index">The index to insert at.</param>
         /// <param name="item">The item to be inserted.</param>
@@ -226,7 +226,7 @@ namespace MitaRex.StoneSetting.Sieve
             {
                 if (LineBreak)
                 {
-                    if (index == Count - 1)
+                    if (index == Count)
                         index--;
                 }
 

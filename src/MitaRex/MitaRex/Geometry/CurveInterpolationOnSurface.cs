@@ -46,6 +46,7 @@ namespace MitaRex.Geometry
 
         private Guid _CurrentId;
         private ObjRef _CurrentObj;
+        private GeometryBase _CurrentSurface;
         private List<List<Point3d>> _PointsHistory;
         private List<Point3d> _PointsOnSurface = new List<Point3d>();
         private List<Guid> dots = null;
@@ -285,6 +286,7 @@ namespace MitaRex.Geometry
                         {
                             throw new Exception("Selected surface is not valid for this command.");
                         }
+                        _CurrentSurface = surface;
                         gp.SetCommandPrompt(Translation.PickPoint);
                         gp.SetIsClosed(CloseOnExit);
                         do
@@ -436,7 +438,7 @@ namespace MitaRex.Geometry
                     if (_PointsOnSurface.Count > 1)
                     {
                         var geometry = new S3DGeometry((NorvirenFeatures)FeatureId);
-                        var tmp = geometry.CurveOnSurface(_CurrentObj.Geometry(), _PointsOnSurface,false);
+                        var tmp = UsePolyline ? geometry.PolyCurveOnSurface(_CurrentSurface, _PointsOnSurface) : geometry.CurveOnSurface(_CurrentSurface, _PointsOnSurface, false);
                         if (tmp != null)
                         {
                             prevId = CurrentDocument.Objects.Add(tmp);

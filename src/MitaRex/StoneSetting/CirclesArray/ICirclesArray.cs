@@ -846,8 +846,8 @@ namespace MitaRex.StoneSetting.CirclesArray
 
 
 
-                double D_stone = 1;
-                double D_stone2 = 2;
+                double D_stone = Parameters.StartDiameter;
+                double D_stone2 = Parameters.EndDiam;
 
                 double parameter;
                 m_curve.ClosestPoint(CurrentPoint, out parameter);

@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -154,6 +155,7 @@ namespace MitaRex.StoneSetting.Sieve
                             collection.Add(tmp);
                         }
 
+                        Directory.CreateDirectory(Path.GetDirectoryName(defaultSievePath));
                         SaveSieveFile(defaultSievePath, collection, Color.White);
                     }
                 }
@@ -190,12 +192,12 @@ namespace MitaRex.StoneSetting.Sieve
                         if (row.Key >= 0)
                         {
                             StringBuilder tmp = new StringBuilder();
-                            tmp.Append("\"" + row.Value.Diameter.ToString() + "\";");
-                            tmp.Append("\"" + row.Value.Carats.ToString() + "\";");
+                            tmp.Append("\"" + row.Value.Diameter.ToString(CultureInfo.InvariantCulture) + "\";");
+                            tmp.Append("\"" + row.Value.Carats.ToString(CultureInfo.InvariantCulture) + "\";");
                             tmp.Append("\"" + row.Value.Description + "\";");
                             string etmplColor = (SieveHelper.FromHex(row.Value.HexColor)).ToArgb().ToString();
                             tmp.Append("\"" + etmplColor + "\";");
-                            tmp.Append("\"" + row.Value.Price.ToString() + "\"");
+                            tmp.Append("\"" + row.Value.Price.ToString(CultureInfo.InvariantCulture) + "\"");
                             sw.WriteLine(tmp.ToString());
                         }
                     }
@@ -533,7 +535,7 @@ namespace MitaRex.StoneSetting.Sieve
 
                 string layerName = prefix + suffix;
 
-                lay = doc.Layers.FirstOrDefault(l => l.Name == layerName && l.ParentLayerId == GetDiamLayerId(doc));
+                lay = doc.Layers.FirstOrDefault(l => l.Name == layerName && l.ParentLayerId == GetCurrLayerId(doc));
                 return lay != null;
             }
             catch (Exception ex)
@@ -778,7 +780,7 @@ namespace MitaRex.StoneSetting.Sieve
 
                 int num;
 
-                if (int.TryParse(CurrLayerName.Substring(0, 3), out num))
+                if (CurrLayerName.Length >= 3 && int.TryParse(CurrLayerName.Substring(0, 3), out num))
                     return num;
                 else
                     return -1;
@@ -811,7 +813,7 @@ namespace MitaRex.StoneSetting.Sieve
 
                 int num;
 
-                if (lay != null && int.TryParse(lay.Name.Substring(0, 3), out num))
+                if (lay != null && lay.Name.Length >= 3 && int.TryParse(lay.Name.Substring(0, 3), out num))
                     return num;
                 else
                     return -1;

@@ -159,6 +159,7 @@ namespace MitaRex.StoneSetting.Sieve
                     foreach (Stone stone in tableRow.Stones)
                     {
                         doc.Objects.Delete(doc.Objects.FindId(stone.Text));
+                        stone.DeleteTexts(doc);
                     }
                 }
                 doc.Views.RedrawEnabled = true;
@@ -216,8 +217,10 @@ namespace MitaRex.StoneSetting.Sieve
                         Circle circle;
                         SieveHelper.IsCircle(doc.Objects.FindId(currStone.Circle), out circle);
                         doc.Objects.Delete(currStone.Text, true);
+                        currStone.DeleteTexts(doc);
                         for (int i = 0; i < layers.Count; i++)
                         {
+                            if (i > 0) { currStone.Texts.Add(currStone.Text); }
                             string text;
                             if (i == 1) { text = row.Row.Carats.ToString(); }
                             else if (i == 2) { text = row.Row.Description; }
@@ -655,7 +658,7 @@ namespace MitaRex.StoneSetting.Sieve
                                 currStone.Replace(doc, circle, hatch);
                             }
                         }
-                        else { doc.Objects.Delete(currStone.Text, true); }
+                        else { doc.Objects.Delete(currStone.Text, true); currStone.Replace(doc, circle, hatch); }
                         currStone.UpdateLayer(doc, layerIndex);
                     }
                     else
@@ -736,7 +739,7 @@ namespace MitaRex.StoneSetting.Sieve
                                 currStone.Replace(doc, circle, hatch);
                             }
                         }
-                        else { doc.Objects.Delete(currStone.Text, true); }
+                        else { doc.Objects.Delete(currStone.Text, true); currStone.Replace(doc, circle, hatch); }
                         currStone.UpdateLayer(doc, layerIndex);
                     }
                     else
