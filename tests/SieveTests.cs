@@ -177,6 +177,7 @@ namespace MitaRex.Tests
             Stone small = AddStone(table, sieve[1.0m], 0);
             AddStone(table, sieve[2.0m], 3);
             List<int> layers = functions.CreateTextLayers(doc);
+            Assert.Equal(layers, functions.CreateTextLayers(doc));
 
             table.CreateAllText(doc, layers, false);
             table.CreateAllText(doc, layers, false);
@@ -190,6 +191,8 @@ namespace MitaRex.Tests
             double height = ((TextEntity)doc.Objects.FindId(small.Text).Geometry).TextHeight;
             small.ChangeText(doc, string.Empty);
             Assert.Equal(height, ((TextEntity)doc.Objects.FindId(small.Text).Geometry).TextHeight);
+            small.ChangeText(doc, "AB");
+            Assert.Equal(height, ((TextEntity)doc.Objects.FindId(small.Text).Geometry).TextHeight);
 
             SieveTable clone = table.Clone();
             SieveCollection other = functions.LoadSieveFile(WriteSieve("\"0.9\";\"0.004\";\"Old\";\"-1\";\"5\"", "\"2.0\";\"0.031\";\"Old\";\"-1\";\"31\""));
@@ -200,6 +203,7 @@ namespace MitaRex.Tests
 
             Assert.True(table.UpdateStone(doc, small, sieve[1.5m], false, 0));
             Assert.Equal(doc.Objects.FindId(small.Circle).Attributes.LayerIndex, doc.Objects.FindId(small.Text).Attributes.LayerIndex);
+            Assert.Single(doc.Objects.FindByLayer(doc.Layers[layers[1]]));
             Assert.True(table.UpdateStone(doc, small, sieve[2.0m], false, 5, Vector3d.YAxis));
             Assert.True(((Curve)doc.Objects.FindId(small.Circle).Geometry).TryGetCircle(out Circle none) && none.Radius == 1.0);
 
@@ -241,7 +245,7 @@ namespace MitaRex.Tests
             functions.HideLayerByName(doc, "012 Layers");
             Assert.False(full.IsVisible || ring.IsVisible);
             Assert.True(diameters.IsVisible && text.IsVisible);
-            Assert.Equal(new[] { 4, -1, -1 }, new[] { "Map_4", "Plan_4", "Map_x" }.Select(functions.GetPageNumber));
+            Assert.Equal(new[] { 4, -1, -1, -1 }, new[] { "Map_4", "Plan_4", "Map_x", "Map" }.Select(functions.GetPageNumber));
             functions.CurrLayerName = "Ring";
             Assert.Equal(-1, functions.GetSieveNumber());
             functions.CurrLayerName = "AB";
@@ -286,6 +290,12 @@ namespace MitaRex.Tests
             Assert.Equal(2, written.Count(o => o.Geometry is Hatch));
             Assert.Contains("ring.sieve", words);
             Assert.Equal(new[] { "0.010", "0.03", "Tot", "0.040", "20", "30", "50", "2", "1", "3" }, new[] { 10, 16, 19, 20, 11, 17, 21, 12, 18, 22 }.Select(i => words[i]));
+
+            SieveCollection plain = functions.LoadSieveFile(WriteSieve("\"1.2\";\"0.008\";\"\";\"-65536\";\"10\""));
+            var noDescription = new SieveTable(functions);
+            AddStone(noDescription, plain[1.2m], 5);
+            functions.CreateMapTable(doc, noDescription.Rows, texts.Index, "plain.sieve");
+            Assert.Equal(2, doc.Objects.FindByLayer(texts).Select(o => o.Geometry).OfType<TextEntity>().Count(t => t.PlainText == "Tot"));
         }
 
         [Fact]

@@ -187,7 +187,7 @@ namespace MitaRex.StoneSetting.Sieve
                         newTextHeightFactor /= 2.0;
                     }
 
-                    if ((oldLength == 1 && text.Length == 1) || text.Length == 0)
+                    if ((oldLength == 1 && text.Length == 1) || text.Length == 0 || oldLength == 0)
                     {
                         newTextHeightFactor = 1.0;
                     }

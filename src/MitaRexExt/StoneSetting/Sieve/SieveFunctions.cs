@@ -448,6 +448,13 @@ namespace MitaRex.StoneSetting.Sieve
 
                 indexes.RemoveAt(1);
 
+                string[] names = { "Diameter", "Carats", "Description", "Price", "Category" };
+                for (int i = 0; i < indexes.Count; i++)
+                {
+                    if (indexes[i] < 0)
+                        indexes[i] = doc.Layers.FirstOrDefault(l => l.Name == names[i] && l.ParentLayerId == GetTextLayer(doc).Id).Index;
+                }
+
                 return indexes;
             }
             catch (Exception ex)
@@ -749,7 +756,7 @@ namespace MitaRex.StoneSetting.Sieve
 
                 Check();
 
-                if (pageName.Contains("Map") == false)
+                if (pageName.Contains("Map") == false || pageName.Length <= "Map".Length)
                     return -1;
 
                 int pNum;
@@ -1479,7 +1486,8 @@ namespace MitaRex.StoneSetting.Sieve
                 pl.OriginX += 6;
 
 
-                CreateTextEntity(doc, pl, row.Row.Description, 8.0 / 10, layIndex);
+                if (!string.IsNullOrEmpty(row.Row.Description))
+                    CreateTextEntity(doc, pl, row.Row.Description, 8.0 / 10, layIndex);
 
                 pl.OriginX += 6;
 

@@ -634,6 +634,7 @@ namespace MitaRex.StoneSetting.Sieve
                         Circle circle = new Circle(currCircle.Plane, currCircle.Center, ((double)row.Diameter / 2));
                         int layerIndex = Helper.GetLayerIndex(doc, row.Diameter, SieveHelper.FromHex(row.HexColor));
                         Hatch hatch = MitaRex.Helpers.HatchHelper.CreateRoundHatch(circle);
+                        currStone.DeleteTexts(doc);
                         if (textType != 5)
                         {
                             string text;
@@ -716,6 +717,7 @@ namespace MitaRex.StoneSetting.Sieve
                         Circle circle = new Circle(currCircle.Plane, currCircle.Center, ((double)row.Diameter / 2));
                         int layerIndex = Helper.GetLayerIndex(doc, row.Diameter, SieveHelper.FromHex(row.HexColor));
                         Hatch hatch = MitaRex.Helpers.HatchHelper.CreateRoundHatch(circle);
+                        currStone.DeleteTexts(doc);
                         if (textType != 5)
                         {
                             string text;
