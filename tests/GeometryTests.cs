@@ -149,9 +149,10 @@ namespace MitaRex.Tests
             return Curve.CreateInterpolatedCurve(Enumerable.Range(0, 181).Select(i => At(0.3, -1.2 + i * 0.01)), 3);
         }
 
-        private static Circle[] RunArray(CirclesArrayCommand command, Curve curve, Brep brep, Mesh mesh, params string[] lines)
+        private readonly CircleArrayParameters parameters = new CircleArrayParameters { StartDiameter = 1, EndDiam = 2, Distance = 0.2, StpDistance = 0.1 };
+
+        private Circle[] RunArray(CirclesArrayCommand command, Curve curve, Brep brep, Mesh mesh, params string[] lines)
         {
-            var parameters = new CircleArrayParameters { StartDiameter = 1, EndDiam = 2, Distance = 0.2, StpDistance = 0.1 };
             List<RhinoObject> added = Added(() =>
             {
                 TestHost.Type(lines);
@@ -218,6 +219,23 @@ namespace MitaRex.Tests
             Assert.All(circles.Zip(circles.Skip(1), (a, b) => a.Center.DistanceTo(b.Center) - a.Radius - b.Radius), gap => Assert.True(gap >= 0.3));
             Assert.Equal(end, curve.PointAtStart);
             Assert.InRange(circles[0].Center.DistanceTo(end), 0.52, 0.55);
+        }
+
+        [Fact]
+        public void CirclesArrayGradedDownOrPickedAtTheCurvesEndIsLaidOut()
+        {
+            parameters.StartDiameter = 2;
+            parameters.EndDiam = 1;
+            Circle[] down = RunArray(new CirclesArrayCommand(NorvirenFeatures.RhinoDiamondR7), Meridian(), surface.ToBrep(), null, Click(At(0.3, -0.75)));
+            Assert.Equal(2, down[0].Diameter, 6);
+            Assert.Equal(1, down.Last().Diameter, 6);
+
+            parameters.StartDiameter = 1;
+            parameters.EndDiam = 2;
+            Curve curve = Meridian();
+            Circle[] toEnd = RunArray(new CirclesArrayCommand(NorvirenFeatures.RhinoDiamondR7), curve, surface.ToBrep(), null, Click(curve.PointAtEnd));
+            Assert.True(toEnd.Length > 3);
+            Assert.True(toEnd.Last().Center.DistanceTo(curve.PointAtEnd) < 1e-3);
         }
 
         [Fact]

@@ -100,7 +100,7 @@ namespace MitaRex.Tests
         private void EnglishAndItalian()
         {
             Lang(here, "EN", "English", "LangPanel.checkBox1", "Remember", "comboBox1.0", "Round", "comboBox1.1", "Oval", "plugin_restart", Restart);
-            Lang(here, "IT", "Italiano", "LangPanel.checkBox1", "Ricorda", "plugin_restart", "Riavvia il plug-in.");
+            Lang(here, "IT", "Italiano", "LangPanel.checkBox1", "Ricorda", "comboBox1.0", "Tondo", "comboBox1.1", "Ovale", "plugin_restart", "Riavvia il plug-in.");
         }
 
         private class EditPanel : ctrSieveBase
@@ -120,6 +120,7 @@ namespace MitaRex.Tests
         {
             public ComboBox Languages;
             public ComboBox Shapes;
+            public ComboBox Cuts;
             public ListBox Sizes;
             public TextBox Box;
             public CheckBox Check;
@@ -133,14 +134,16 @@ namespace MitaRex.Tests
             {
                 Name = "LangPanel";
                 TranslationsList = Languages = new ComboBox { Name = "cmbLanguage", DropDownStyle = ComboBoxStyle.DropDownList };
-                Shapes = new ComboBox { Name = "comboBox1" };
+                Shapes = new ComboBox { Name = "comboBox1", DropDownStyle = ComboBoxStyle.DropDownList };
                 Shapes.Items.AddRange(new object[] { "Round", "Oval" });
+                Cuts = new ComboBox { Name = "comboBox2" };
+                Cuts.Items.Add("brilliant");
                 Sizes = new ListBox { Name = "listBox1" };
                 Sizes.Items.Add("small");
                 Box = new TextBox { Name = "textBox1" };
                 Check = new CheckBox { Name = "checkBox1", Text = "checkBox1" };
                 Number = new NumericUpDown { Name = "numericUpDown1", DecimalPlaces = 1 };
-                Controls.AddRange(new Control[] { Languages, Shapes, Sizes, Box, Check, Number, new Label { Name = "label1" } });
+                Controls.AddRange(new Control[] { Languages, Shapes, Cuts, Sizes, Box, Check, Number, new Label { Name = "label1" } });
             }
 
             public void Close()
@@ -255,8 +258,12 @@ namespace MitaRex.Tests
             var panel = new LangPanel(plugIn);
             Assert.Equal("Italiano", panel.Languages.Text);
             Assert.Equal("Ricorda", panel.Check.Text);
-            Assert.Equal(new[] { "Round", "Oval", "small" }, panel.Shapes.Items.Cast<string>().Concat(panel.Sizes.Items.Cast<string>()));
-            Assert.Equal(new[] { "Riavvia il plug-in." }, TestHost.Modal(() => panel.Languages.Text = "English"));
+            Assert.Equal(new[] { "brilliant", "small" }, panel.Cuts.Items.Cast<string>().Concat(panel.Sizes.Items.Cast<string>()));
+            panel.Shapes.SelectedIndex = 1;
+            panel.Close();
+            var again = new LangPanel(plugIn);
+            Assert.Equal("Ovale", again.Shapes.Text);
+            Assert.Equal(new[] { "Riavvia il plug-in." }, TestHost.Modal(() => again.Languages.Text = "English"));
         }
 
         [Fact]

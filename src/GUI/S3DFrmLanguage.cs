@@ -192,7 +192,7 @@ namespace MitaRex.GUI
                 List<string> Captions = new List<string>();
                 int ItemIndex = 0;
                 string Caption = String.Empty;
-                string Restored = Control.Text;
+                string Restored = GetValue<string>(Control.Name, out string Saved) ? Saved : Control.Text;
 
                 do
                 {

@@ -516,7 +516,7 @@ namespace MitaRex.StoneSetting.CirclesArray
 
                         curpt = NextPt(crv, curpt, (liminf + decay) / 2, delta_decay, out real_dist_i, out real_dist_py);
 
-                        liminf = liminf + onefourth;
+                        liminf = onefourth < 0 ? Math.Max(liminf + onefourth, diam_fin) : liminf + onefourth;
 
 
 
@@ -820,7 +820,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                 double parameter;
                 m_curve.ClosestPoint(CurrentPoint, out parameter);
 
-                Curve[] splitcurves = m_curve.Split(parameter);
+                Curve[] splitcurves = parameter >= m_curve.Domain.Max ? new[] { m_curve } : m_curve.Split(parameter);
 
                 if (splitcurves != null && splitcurves.Length > 0)
                 {
@@ -852,7 +852,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                 double parameter;
                 m_curve.ClosestPoint(CurrentPoint, out parameter);
 
-                Curve[] splitcurves = m_curve.Split(parameter);
+                Curve[] splitcurves = parameter >= m_curve.Domain.Max ? new[] { m_curve } : m_curve.Split(parameter);
 
                 if (splitcurves != null && splitcurves.Length > 0)
                 {
