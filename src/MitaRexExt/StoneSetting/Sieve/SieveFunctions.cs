@@ -449,10 +449,11 @@ namespace MitaRex.StoneSetting.Sieve
                 indexes.RemoveAt(1);
 
                 string[] names = { "Diameter", "Carats", "Description", "Price", "Category" };
+                Guid textLayerId = GetTextLayer(doc).Id;
                 for (int i = 0; i < indexes.Count; i++)
                 {
                     if (indexes[i] < 0)
-                        indexes[i] = doc.Layers.FirstOrDefault(l => l.Name == names[i] && l.ParentLayerId == GetTextLayer(doc).Id).Index;
+                        indexes[i] = doc.Layers.FirstOrDefault(l => l.Name == names[i] && l.ParentLayerId == textLayerId).Index;
                 }
 
                 return indexes;
