@@ -10,7 +10,6 @@ using Rhino.Geometry;
 using Rhino.Input.Custom;
 using System.Reflection;
 
-
 namespace MitaRex.Helpers
 {
     internal static class Utils
@@ -34,7 +33,6 @@ namespace MitaRex.Helpers
                 return obj.Value;
             }
         }
-
 
         // Reads an entire file into a byte array 
         private static byte[] ReadFully(Stream stream)
@@ -74,23 +72,19 @@ namespace MitaRex.Helpers
             zipStream.Write(array2, 0, array2.Length);
         }
 
-
         // Compresses the files in the nominated directory, and copies the 
         // files to the nominated output directory. 
 
         private static void CompressDirectory(string sInDir, string sOutFile)
         {
-
             string[] files = Directory.GetFiles(sInDir, "*.*", SearchOption.AllDirectories);
             int length = (sInDir[sInDir.Length - 1] == Path.DirectorySeparatorChar) ?
                 sInDir.Length : sInDir.Length + 1;
-
 
             using (FileStream fileStream = new FileStream(sOutFile, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 using (GZipStream zipStream = new GZipStream(fileStream, CompressionMode.Compress))
                 {
-
                     foreach (string text in files)
                     {
                         string sRelativePath = text.Substring(length);
@@ -99,8 +93,6 @@ namespace MitaRex.Helpers
                 }
             }
         }
-
-
 
         public static bool isPositive(Curve crv)
         {
@@ -126,11 +118,9 @@ namespace MitaRex.Helpers
             foreach (var item in robjs)
             {
                 pc.AddRange(item.GetBoundingBox(true).GetCorners());
-
             }
             return pc.GetBoundingBox(true);
         }
-
 
         public static string PluginPath
         {
@@ -145,7 +135,6 @@ namespace MitaRex.Helpers
         {
             get
             {
-
                 string my3DkPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 string myDataPath = Path.Combine(my3DkPath, "Norviren.net", "MIBERIO Samurai Studio 2.0");
                 if (!Directory.Exists(myDataPath))
@@ -154,19 +143,14 @@ namespace MitaRex.Helpers
                 }
                 return myDataPath;
             }
-
         }
 
         private delegate void ProgressDelegate(string sMessage);
 
-
-
         // Select
-
 
         public static bool SelectBBoxObjects(GetObject go, double X0area, double X1area, double Y0area, double Y1area)
         {
-
             bool blnselezionati = false;
 
             List<GeometryBase> GRS = new List<GeometryBase>();
@@ -175,10 +159,7 @@ namespace MitaRex.Helpers
                 ObjRef robj = go.Object(i);
 
                 GRS.Add(robj.Geometry());
-
             }
-
-
 
             BoundingBox SelectionBV = GetBoundingBoxes(GRS.ToArray());
             double xmin = SelectionBV.Min.X;
@@ -190,7 +171,6 @@ namespace MitaRex.Helpers
 
             if (xmin < X0area || xmax > X1area || ymin < Y0area || ymax > Y1area)
             {
-
                 blnselezionati = false;
             }
             else
@@ -198,24 +178,17 @@ namespace MitaRex.Helpers
                 blnselezionati = true;
             }
 
-
-
             if (zmin < -0.1)
             {
                 blnselezionati = false;
             }
 
-
             return blnselezionati;
         }
-
-
-
     }
 
     class SmartMRhinoGetObject : GetObject
     {
-
         public SmartMRhinoGetObject(GetObject Selected)
         {
             DoNotSelectd = new List<Guid>();
@@ -223,17 +196,12 @@ namespace MitaRex.Helpers
             {
                 if (Selected.ObjectCount > 0)
                 {
-
                     for (int i = 0; i < Selected.ObjectCount; i++)
                     {
                         DoNotSelectd.Add(Selected.Object(i).ObjectId);
                     }
-
                 }
-
-
             }
-
         }
         public List<Guid> DoNotSelectd { get; set; }
 
@@ -242,7 +210,6 @@ namespace MitaRex.Helpers
             ObjRef obj = new ObjRef(rhObject);
             if (DoNotSelectd.Contains(obj.ObjectId))
             {
-
                 return false;
             }
 
@@ -252,8 +219,6 @@ namespace MitaRex.Helpers
             }
             else
             {
-
-
                 return base.CustomGeometryFilter(rhObject, geometry, componentIndex);
             }
         }

@@ -15,7 +15,6 @@ using Rhino;
 using Gma.System.MouseKeyHook;
 using MitaRex.Helpers;
 
-
 namespace MitaRex.StoneSetting.CirclesArray
 {
     public class CircleArrayParameters : ICirclesArrayParameters
@@ -47,17 +46,11 @@ namespace MitaRex.StoneSetting.CirclesArray
                 if (myPrpperty != null && myPrpperty.CanWrite)
                     myPrpperty.SetValue(this, property.GetValue(data));
             }
-
-
-
         }
-
-
     }
 
     public class CirclesArrayCommand : NorvirenBase
     {
-
         private CirclesArrayGetPoint _Gp;
         public ICirclesArrayParameters Parameters { get; private set; }
 
@@ -65,17 +58,12 @@ namespace MitaRex.StoneSetting.CirclesArray
 
         public CirclesArrayCommand(NorvirenFeatures feature) : base(feature)
         {
-
-
             Parameters = new CircleArrayParameters();
-
         }
-
 
         public IEnumerable<Circle> Circles => _Gp.Circles;
 
         public event EventHandler<CirclesArrayParametersChangedArgs> OnParametersChanged;
-
 
         public void Flip()
         {
@@ -91,7 +79,6 @@ namespace MitaRex.StoneSetting.CirclesArray
         public Result Run(ICirclesArrayParameters parameters,
             Curve crv, Brep brep, Mesh mesh)
         {
-
             try
             {
                 Check();
@@ -109,26 +96,14 @@ namespace MitaRex.StoneSetting.CirclesArray
                     return Result.Success;
                 }
 
-
-
                 if (_Gp.Circles.Count > 0)
                 {
-
                     for (int i = 0; i < _Gp.Circles.Count; i++)
                     {
-
-
-
-
-
-
                         RhinoDoc.ActiveDoc.Objects.AddCircle(_Gp.Circles[i]);
                     }
                     RhinoDoc.ActiveDoc.Views.Redraw();
                 }
-
-
-
 
                 return Result.Success;
             }
@@ -141,8 +116,6 @@ namespace MitaRex.StoneSetting.CirclesArray
             {
                 GlobalHook.KeyPress -= GlobalHook_KeyPress;
             }
-
-
         }
 
         private void GlobalHook_KeyPress(object sender, KeyPressEventArgs e)
@@ -181,12 +154,9 @@ namespace MitaRex.StoneSetting.CirclesArray
 
         public bool OnEnd { get; set; }
 
-
         int pox = 1;
         public void OnKeyPress(KeyPressEventArgs e)
         {
-
-
             if (e.KeyChar == 'W')
             {
                 Parameters.Distance += Parameters.StpDistance;
@@ -229,15 +199,11 @@ namespace MitaRex.StoneSetting.CirclesArray
                 vedidiam = !vedidiam;
             }
 
-
             FixCircles(m_point);
-
-
         }
 
         public void SetParameters(ICirclesArrayParameters parameters)
         {
-
             Parameters.SetParameters(parameters);
             RhinoDoc.ActiveDoc.Views.Redraw();
         }
@@ -250,8 +216,6 @@ namespace MitaRex.StoneSetting.CirclesArray
             this.length = m_curve.GetLength();
             this.stp = (m_curve.Domain.Max - m_curve.Domain.Min) / (length * 100);
             this.maxdom = m_curve.Domain.Max;
-
-
         }
 
         public Rhino.Geometry.Point3d PtStart
@@ -264,7 +228,6 @@ namespace MitaRex.StoneSetting.CirclesArray
             get
             {
                 return lst_circle;
-
             }
         }
         public Curve Curve
@@ -272,7 +235,6 @@ namespace MitaRex.StoneSetting.CirclesArray
             set
             {
                 m_curve = value;
-
 
                 this.length = m_curve.GetLength();
                 this.stp = (m_curve.Domain.Max - m_curve.Domain.Min) / (length * 20);
@@ -284,7 +246,6 @@ namespace MitaRex.StoneSetting.CirclesArray
         {
             Parameters = parameters;
 
-
             if (mesh != null)
             {
                 ismesh = true;
@@ -294,14 +255,11 @@ namespace MitaRex.StoneSetting.CirclesArray
             }
             else
             {
-
                 m_brep = brep.DuplicateBrep();
             }
 
             this.m_curve = crv;
             m_ptstart = m_curve.PointAtStart;
-
-
 
             m_parstart = m_curve.Domain.Min;
             length = m_curve.GetLength();
@@ -309,10 +267,7 @@ namespace MitaRex.StoneSetting.CirclesArray
             this.maxdom = m_curve.Domain.Max;
 
             this.incdist = Parameters.MinDistance;
-
         }
-
-
 
         /// <summary>
         /// Return circle with normal on surface, if possible
@@ -322,22 +277,16 @@ namespace MitaRex.StoneSetting.CirclesArray
         /// <returns></returns>
         private Circle drawcircle(Point3d pt, double diam)
         {
-
-
             Vector3d normal = Vector3d.Unset;
 
             if (ismesh)
             {
-
-
                 MeshPoint mpt = msh.ClosestMeshPoint(pt, 1.0);
 
                 if (mpt != null)
                 {
                     normal = msh.FaceNormals[mpt.FaceIndex];
-
                 }
-
             }
             else
             {
@@ -350,10 +299,7 @@ namespace MitaRex.StoneSetting.CirclesArray
 
                 m_brep.ClosestPoint(pt, out spt, out ci, out v, out u, maximumDistance, out ptNormal);
                 normal = m_brep.Faces[ci.Index].NormalAt(v, u);
-
-
             }
-
 
             Circle ret = new Circle(new Plane(pt, normal), diam / 2);
             return ret;
@@ -361,19 +307,13 @@ namespace MitaRex.StoneSetting.CirclesArray
 
         private Point3d GetNextPt(Curve curve, double radius, Point3d CurPoint)
         {
-
-
             Sphere sp = new Sphere(CurPoint, radius);
             if (sp.IsValid)
             {
-
                 CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveSurface(curve, sp.ToNurbsSurface(), 0.00000000023283064365386963, 0.00000000023283064365386963);
-
-
 
                 if (intersections != null)
                 {
-
                     switch (intersections.Count)
                     {
                         case 0:
@@ -382,33 +322,17 @@ namespace MitaRex.StoneSetting.CirclesArray
                             return intersections[0].PointA;
                         default:
                             return intersections[1].PointA;
-
-
                     }
-
-
-
                 }
-
             }
             return Point3d.Unset;
-
-
-
-
-
-
         }
-
 
         private Point3d NextPt(Curve crv, Point3d ptest, double distance, double psx, out double realdistance, out double realpar)
         {
-
-
             realdistance = 0;
             double min = crv.Domain.Min;
             double max = crv.Domain.Max;
-
 
             double par = 0;
             crv.ClosestPoint(ptest, out par);
@@ -441,9 +365,6 @@ namespace MitaRex.StoneSetting.CirclesArray
             }
             else
             {
-
-
-
                 while (true)
                 {
                     par += psx;
@@ -453,7 +374,6 @@ namespace MitaRex.StoneSetting.CirclesArray
                     {
                         if (par < min)
                         {
-
                             ret = m_curve.PointAt(min);
                             realpar = min;
                         }
@@ -463,21 +383,16 @@ namespace MitaRex.StoneSetting.CirclesArray
                     ret = new Point3d(app);
                     realdistance = cur_dist;
                     realpar = par;
-
                 }
                 return ret;
             }
-
         }
         private void CreateArrayCircles(Point3d pt0, Curve crv, Brep brep, Mesh mesh)
         {
-
-
             double diameter = Parameters.StartDiameter + Parameters.Distance;
             double diam_fin = Parameters.EndDiam + Parameters.Distance;
             if (crv != null)
             {
-
                 Point3d curpt = crv.PointAtStart;
                 double avg_diameter = (diameter + diam_fin) / 2;
                 int numdiv = crv.DivideEquidistant(avg_diameter).Length;
@@ -502,9 +417,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                         dd++;
                         if (dd == 1)
                         {
-
                             curpt = NextPt(crv, curpt, (liminf - Parameters.Distance) / 2, delta_decay, out real_dist_i, out real_dist_py);
-
                         }
                         else
                         {
@@ -517,8 +430,6 @@ namespace MitaRex.StoneSetting.CirclesArray
                         curpt = NextPt(crv, curpt, (liminf + decay) / 2, delta_decay, out real_dist_i, out real_dist_py);
 
                         liminf = onefourth < 0 ? Math.Max(liminf + onefourth, diam_fin) : liminf + onefourth;
-
-
 
                         real_dist_py = crv.PointAtEnd.DistanceTo(curpt);
                     }
@@ -546,16 +457,11 @@ namespace MitaRex.StoneSetting.CirclesArray
                 lstpt.Add(pt0);
                 diam.Add(diam_fin);
 
-
-
                 Parameters.StonesNumber = diam.Count;
                 lst_circle.Clear();
                 double distmin;
                 double distmax;
                 maxdistance(lstpt, diam, out distmin, out distmax);
-
-
-
 
                 for (int i = 0; i < lstpt.Count; i++)
                 {
@@ -566,12 +472,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                     Plane pn = new Plane(lstpt[i], ptnormal);
                     Circle c = new Circle(pn, (diam[i] - Parameters.Distance) / 2);
                     lst_circle.Add(c);
-
-
-
-
                 }
-
             }
         }
 
@@ -585,7 +486,6 @@ namespace MitaRex.StoneSetting.CirclesArray
                 if (localdist > distmax)
                 {
                     distmax = localdist;
-
                 }
                 if (localdist < distmin)
                 {
@@ -597,16 +497,10 @@ namespace MitaRex.StoneSetting.CirclesArray
                     }
                 }
             }
-
         }
 
         private Vector3d FindNormal(Brep brep, Point3d ptest, Curve crv)
         {
-
-
-
-
-
             ComponentIndex ci = new ComponentIndex();
             double u = 0;
             double v = 0;
@@ -615,7 +509,6 @@ namespace MitaRex.StoneSetting.CirclesArray
             Vector3d ptnormal;
 
             brep.ClosestPoint(ptest, out spt, out ci, out u, out v, maximumDistance, out ptnormal);
-
 
             if (ci.ComponentIndexType == ComponentIndexType.BrepEdge)
             {
@@ -631,23 +524,12 @@ namespace MitaRex.StoneSetting.CirclesArray
                         {
                             t_brpf.ClosestPoint(ptest, out u, out v);
                             ptnormal = t_brpf.NormalAt(u, v);
-
-
-
-
-
-
-
-
                         }
-
-
                     }
                 }
             }
 
             return ptnormal;
-
         }
 
         /// <summary>
@@ -655,8 +537,6 @@ namespace MitaRex.StoneSetting.CirclesArray
         /// </summary>
         private Circle GeneraCerchio(Brep brep, Point3d pt, double diam)
         {
-
-
             Vector3d normal;
             ComponentIndex ci = new ComponentIndex();
             double u = 0;
@@ -664,13 +544,7 @@ namespace MitaRex.StoneSetting.CirclesArray
             Point3d spt; // closet point on srf
             brep.ClosestPoint(pt, out spt, out ci, out u, out v, 0, out normal);
 
-
-
-
             return new Circle(new Plane(pt, normal), diam / 2);
-
-
-
         }
 
         private double Dist(Point3d p0, Point3d p1)
@@ -685,7 +559,6 @@ namespace MitaRex.StoneSetting.CirclesArray
 
         private Point3d GetCircleCenter(Curve curve, double diameter, out Point3d NextPt)
         {
-
             Point3d[] pts = curve.DivideEquidistant(diameter / 2);
             NextPt = Point3d.Unset;
 
@@ -697,38 +570,24 @@ namespace MitaRex.StoneSetting.CirclesArray
 
                 CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveSurface(curve, sp.ToNurbsSurface(), 0.00000000023283064365386963, 0.00000000023283064365386963);
 
-
-
-
                 if (intersections != null)
                 {
-
                     if (intersections.Count > 1)
                     {
                         IntersectionEvent ie = intersections[1];
                         NextPt = intersections[1].PointA;
                     }
-
-
-
                 }
                 return pt;
-
             }
             return Point3d.Unset;
-
         }
-
-
 
         private Point3d GetCircleCenter(Curve curve, double diameter, Point3d CurPoint)
         {
-
             Sphere sp = new Sphere(CurPoint, diameter / 2);
 
             CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveSurface(curve, sp.ToNurbsSurface(), 0.00000000023283064365386963, 0.00000000023283064365386963);
-
-
 
             if (intersections != null)
             {
@@ -740,10 +599,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                         return intersections[0].PointA;
                     default:
                         return intersections[1].PointA;
-
-
                 }
-
             }
 
             return Point3d.Unset;
@@ -773,27 +629,18 @@ namespace MitaRex.StoneSetting.CirclesArray
                 }
             }
 
-
             return Point3d.Unset;
-
         }
 
         private Curve GetSegment(Curve curve, double diamA, double diamB)
         {
-
-
-
-
             double p_0;
             NextPt(curve, diamA, out p_0, false);
-
-
 
             double p_1;
             NextPt(curve, diamB, out p_1, true);
 
             double[] tempar = new double[] { p_0, p_1 };
-
 
             Curve[] childcurves = curve.Split(tempar);
 
@@ -802,18 +649,12 @@ namespace MitaRex.StoneSetting.CirclesArray
                 return childcurves[1];
             }
             return null;
-
-
         }
 
         private void CalculateArray(Point3d CurrentPoint)
         {
             if (CurrentPoint != Point3d.Unset)
             {
-
-
-
-
                 double D_stone = 0.001;
                 double D_stone2 = Parameters.EndDiam + Parameters.Distance;
 
@@ -824,28 +665,19 @@ namespace MitaRex.StoneSetting.CirclesArray
 
                 if (splitcurves != null && splitcurves.Length > 0)
                 {
-
                     lst_circle.Clear();
 
                     Curve child0 = splitcurves[0];
 
                     chord = GetSegment(child0, D_stone, D_stone2);
-
                 }
-
-
             }
-
         }
 
         private void FixCircles(Point3d CurrentPoint)
         {
             if (CurrentPoint != Point3d.Unset)
             {
-
-
-
-
                 double D_stone = Parameters.StartDiameter;
                 double D_stone2 = Parameters.EndDiam;
 
@@ -856,7 +688,6 @@ namespace MitaRex.StoneSetting.CirclesArray
 
                 if (splitcurves != null && splitcurves.Length > 0)
                 {
-
                     lst_circle.Clear();
 
                     Curve child0 = splitcurves[0];
@@ -865,10 +696,6 @@ namespace MitaRex.StoneSetting.CirclesArray
                     {
                         return;
                     }
-
-
-
-
 
                     double average_diam = (D_stone + D_stone2) / 2;
                     int numdiv = chord.DivideEquidistant(average_diam).Length - 1;
@@ -881,82 +708,48 @@ namespace MitaRex.StoneSetting.CirclesArray
                     double ps = average_diam / (numdiv + 2);
                     lst_circle.Add(drawcircle(child0.PointAtStart, D_stone));
 
-
-
                     double diamtemp = D_stone + ps;
-
 
                     Curve thechord = chord.DuplicateCurve();
                     Point3d newpt = GetCircleCenter(thechord, diamtemp, thechord.PointAtStart);
 
-
                     if (newpt == Point3d.Unset)
                     {
-
                         return;
                     }
                     lst_circle.Add(drawcircle(newpt, diamtemp));
 
-
                     for (int i = 0; i < numdiv - 1; i++)
                     {
-
-
-
-
                         newpt = GetCircleCenter(thechord, diamtemp, newpt);
                         if (newpt == Point3d.Unset) continue;
 
-
-
                         diamtemp = diamtemp + ps;
-
 
                         newpt = GetCircleCenter(thechord, diamtemp, newpt);
                         if (newpt == Point3d.Unset) continue;
                         lst_circle.Add(drawcircle(newpt, diamtemp));
-
-
-
                     }
                     diamtemp = diamtemp + ps;
-
                 }
-
             }
-
-
         }
-
 
         protected override void OnMouseMove(GetPointMouseEventArgs e)
         {
-
-
-
-
             m_point = new Point3d(e.Point);
             CalculateArray(e.Point);
             CreateArrayCircles(e.Point, chord, m_brep, msh);
-
-
 
             base.OnMouseMove(e);
         }
 
         protected override void OnDynamicDraw(GetPointDrawEventArgs e)
         {
-
-
             for (int i = 0; i < lst_circle.Count; i++)
             {
-
                 if (lst_circle[i].IsValid)
                 {
-
-
-
-
                     double diam = Math.Round(this.lst_circle[i].Radius * 2, 2);
 
                     double mydiam = 0;
@@ -965,39 +758,32 @@ namespace MitaRex.StoneSetting.CirclesArray
                     Vector3d tngrv = chord.TangentAt(mydiam);
                     Vector3d pode = Vector3d.CrossProduct(lst_circle[i].Plane.ZAxis, -tngrv);
 
-
                     double radius = lst_circle[i].Diameter / 2;
 
                     Plane po = new Plane(text.BoundingBox.Center, pode, tngrv);
 
                     po.Origin = new Point3d(lst_circle[i].Center.X, lst_circle[i].Center.Y + radius, lst_circle[i].Center.Z);
 
-
                     if (i == 0)
                     {
                         e.Display.DrawCircle(lst_circle[i], System.Drawing.Color.Blue);
 
                         e.Display.Draw3dText(diam.ToString(), System.Drawing.Color.Black, po, lst_circle[i].Diameter / 4, "Arial");
-
                     }
                     else if (i == lst_circle.Count - 1)
                     {
                         e.Display.DrawCircle(lst_circle[i], System.Drawing.Color.Red);
 
                         e.Display.Draw3dText(diam.ToString(), System.Drawing.Color.Black, po, lst_circle[i].Diameter / 4, "Arial");
-
                     }
                     else
                     {
                         e.Display.DrawCircle(lst_circle[i], System.Drawing.Color.Black);
 
                         e.Display.Draw3dText(diam.ToString(), System.Drawing.Color.Black, po, lst_circle[i].Diameter / 5, "Arial");
-
                     }
                 }
-
             }
-
 
             base.OnDynamicDraw(e);
         }
@@ -1022,9 +808,5 @@ namespace MitaRex.StoneSetting.CirclesArray
         void ICirclesArrayParameters.SetParameters(ICirclesArrayParameters data)
         {
         }
-
-
-
-
     }
 }
