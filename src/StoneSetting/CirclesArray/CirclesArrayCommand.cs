@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using static Gma.System.MouseKeyHook.Hook;
 using Rhino.Commands;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
-using System.Collections;
-using System.IO.Compression;
 using Rhino.Input.Custom;
 using Rhino;
-using Gma.System.MouseKeyHook;
-using MitaRex.Helpers;
 
 namespace MitaRex.StoneSetting.CirclesArray
 {
@@ -42,9 +36,9 @@ namespace MitaRex.StoneSetting.CirclesArray
             var targetProperties = typeof(ICirclesArrayParameters).GetProperties();
             foreach (var property in targetProperties)
             {
-                var myPrpperty = typeof(CircleArrayParameters).GetProperty(property.Name);
-                if (myPrpperty != null && myPrpperty.CanWrite)
-                    myPrpperty.SetValue(this, property.GetValue(data));
+                var myProperty = typeof(CircleArrayParameters).GetProperty(property.Name);
+                if (myProperty != null && myProperty.CanWrite)
+                    myProperty.SetValue(this, property.GetValue(data));
             }
         }
     }
@@ -131,15 +125,12 @@ namespace MitaRex.StoneSetting.CirclesArray
     {
         List<Circle> lst_circle = new List<Circle>();
 
-        List<double> _Diameters = new List<double>();
-
-        private Rhino.Geometry.Brep m_brep;
-        private Rhino.Geometry.Curve m_curve;
+        private Brep m_brep;
+        private Curve m_curve;
         private double length;
         private double stp;
         private double maxdom;
         private double incdist;
-        private double incdiam;
 
         private Point3d m_point;
         private Point3d m_ptstart;
@@ -150,11 +141,9 @@ namespace MitaRex.StoneSetting.CirclesArray
         private Mesh msh;
         public readonly CircleArrayParameters Parameters;
         private Curve chord;
-        private System.Drawing.Point ptscreen;
 
         public bool OnEnd { get; set; }
 
-        int pox = 1;
         public void OnKeyPress(KeyPressEventArgs e)
         {
             if (e.KeyChar == 'W')
@@ -218,7 +207,7 @@ namespace MitaRex.StoneSetting.CirclesArray
             this.maxdom = m_curve.Domain.Max;
         }
 
-        public Rhino.Geometry.Point3d PtStart
+        public Point3d PtStart
         {
             set { m_ptstart = value; }
         }
@@ -297,12 +286,11 @@ namespace MitaRex.StoneSetting.CirclesArray
                 double maximumDistance = 0.0; // maximum distance, undefined case
                 Vector3d ptNormal;
 
-                m_brep.ClosestPoint(pt, out spt, out ci, out v, out u, maximumDistance, out ptNormal);
-                normal = m_brep.Faces[ci.Index].NormalAt(v, u);
+                m_brep.ClosestPoint(pt, out spt, out ci, out u, out v, maximumDistance, out ptNormal);
+                normal = m_brep.Faces[ci.Index].NormalAt(u, v);
             }
 
-            Circle ret = new Circle(new Plane(pt, normal), diam / 2);
-            return ret;
+            return new Circle(new Plane(pt, normal), diam / 2);
         }
 
         private Point3d GetNextPt(Curve curve, double radius, Point3d CurPoint)
@@ -310,7 +298,7 @@ namespace MitaRex.StoneSetting.CirclesArray
             Sphere sp = new Sphere(CurPoint, radius);
             if (sp.IsValid)
             {
-                CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveSurface(curve, sp.ToNurbsSurface(), 0.00000000023283064365386963, 0.00000000023283064365386963);
+                CurveIntersections intersections = Intersection.CurveSurface(curve, sp.ToNurbsSurface(), RhinoMath.ZeroTolerance, RhinoMath.ZeroTolerance);
 
                 if (intersections != null)
                 {
@@ -389,17 +377,17 @@ namespace MitaRex.StoneSetting.CirclesArray
         }
         private void CreateArrayCircles(Point3d pt0, Curve crv, Brep brep, Mesh mesh)
         {
-            double diameter = Parameters.StartDiameter + Parameters.Distance;
-            double diam_fin = Parameters.EndDiam + Parameters.Distance;
+            double startDiameter = Parameters.StartDiameter + Parameters.Distance;
+            double endDiameter = Parameters.EndDiam + Parameters.Distance;
             if (crv != null)
             {
                 Point3d curpt = crv.PointAtStart;
-                double avg_diameter = (diameter + diam_fin) / 2;
+                double avg_diameter = (startDiameter + endDiameter) / 2;
                 int numdiv = crv.DivideEquidistant(avg_diameter).Length;
-                double liminf = diameter;
+                double currentDiameter = startDiameter;
 
                 double decay = 0;
-                double onefourth = (diam_fin - diameter) / numdiv; // per pochissime pietre si può ottenere niente!
+                double diameterStep = (endDiameter - startDiameter) / numdiv; // per pochissime pietre si può ottenere niente!
                 List<Point3d> lstpt = new List<Point3d>();
                 List<double> diam = new List<double>();
                 double delta_passo = 0.03;
@@ -411,29 +399,29 @@ namespace MitaRex.StoneSetting.CirclesArray
                 Vector3d ptnormal;
                 while (true)
                 {
-                    int dd = 0;
+                    int stoneCount = 0;
                     do
                     {
-                        dd++;
-                        if (dd == 1)
+                        stoneCount++;
+                        if (stoneCount == 1)
                         {
-                            curpt = NextPt(crv, curpt, (liminf - Parameters.Distance) / 2, delta_decay, out real_dist_i, out real_dist_py);
+                            curpt = NextPt(crv, curpt, (currentDiameter - Parameters.Distance) / 2, delta_decay, out real_dist_i, out real_dist_py);
                         }
                         else
                         {
-                            curpt = NextPt(crv, curpt, (liminf / 2), delta_decay, out real_dist_i, out real_dist_py);
+                            curpt = NextPt(crv, curpt, (currentDiameter / 2), delta_decay, out real_dist_i, out real_dist_py);
                         }
 
                         lstpt.Add(curpt);
-                        diam.Add(liminf);
+                        diam.Add(currentDiameter);
 
-                        curpt = NextPt(crv, curpt, (liminf + decay) / 2, delta_decay, out real_dist_i, out real_dist_py);
+                        curpt = NextPt(crv, curpt, (currentDiameter + decay) / 2, delta_decay, out real_dist_i, out real_dist_py);
 
-                        liminf = onefourth < 0 ? Math.Max(liminf + onefourth, diam_fin) : liminf + onefourth;
+                        currentDiameter = diameterStep < 0 ? Math.Max(currentDiameter + diameterStep, endDiameter) : currentDiameter + diameterStep;
 
                         real_dist_py = crv.PointAtEnd.DistanceTo(curpt);
                     }
-                    while (!(real_dist_py < liminf));
+                    while (!(real_dist_py < currentDiameter));
 
                     if (real_dist_py < delta_passo)
                     {
@@ -441,21 +429,21 @@ namespace MitaRex.StoneSetting.CirclesArray
                     }
                     else
                     {
-                        if (dd < 1)
+                        if (stoneCount < 1)
                         {
-                            dd = 1;
+                            stoneCount = 1;
                         }
-                        numdiv = dd;
-                        onefourth = (diam_fin - diameter) / numdiv;
+                        numdiv = stoneCount;
+                        diameterStep = (endDiameter - startDiameter) / numdiv;
                         decay = decay + delta_decay;
                         lstpt.Clear();
                         diam.Clear();
-                        liminf = diameter;
+                        currentDiameter = startDiameter;
                         curpt = crv.PointAtStart;
                     }
                 }
                 lstpt.Add(pt0);
-                diam.Add(diam_fin);
+                diam.Add(endDiameter);
 
                 Parameters.StonesNumber = diam.Count;
                 lst_circle.Clear();
@@ -553,8 +541,7 @@ namespace MitaRex.StoneSetting.CirclesArray
             double y = p0.Y - p1.Y;
             double z = p0.Z - p1.Z;
 
-            double ret = Math.Sqrt(x * x + y * y + z * z);
-            return ret;
+            return Math.Sqrt(x * x + y * y + z * z);
         }
 
         private Point3d GetCircleCenter(Curve curve, double diameter, out Point3d NextPt)
@@ -568,13 +555,12 @@ namespace MitaRex.StoneSetting.CirclesArray
 
                 Sphere sp = new Sphere(pt, diameter / 2);
 
-                CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveSurface(curve, sp.ToNurbsSurface(), 0.00000000023283064365386963, 0.00000000023283064365386963);
+                CurveIntersections intersections = Intersection.CurveSurface(curve, sp.ToNurbsSurface(), RhinoMath.ZeroTolerance, RhinoMath.ZeroTolerance);
 
                 if (intersections != null)
                 {
                     if (intersections.Count > 1)
                     {
-                        IntersectionEvent ie = intersections[1];
                         NextPt = intersections[1].PointA;
                     }
                 }
@@ -587,7 +573,7 @@ namespace MitaRex.StoneSetting.CirclesArray
         {
             Sphere sp = new Sphere(CurPoint, diameter / 2);
 
-            CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveSurface(curve, sp.ToNurbsSurface(), 0.00000000023283064365386963, 0.00000000023283064365386963);
+            CurveIntersections intersections = Intersection.CurveSurface(curve, sp.ToNurbsSurface(), RhinoMath.ZeroTolerance, RhinoMath.ZeroTolerance);
 
             if (intersections != null)
             {
@@ -618,7 +604,7 @@ namespace MitaRex.StoneSetting.CirclesArray
             {
                 sp = new Sphere(subcrv.PointAtEnd, diameter / 2);
             }
-            CurveIntersections intersections = Rhino.Geometry.Intersect.Intersection.CurveSurface(subcrv, sp.ToNurbsSurface(), 0.00000000023283064365386963, 0.00000000023283064365386963);
+            CurveIntersections intersections = Intersection.CurveSurface(subcrv, sp.ToNurbsSurface(), RhinoMath.ZeroTolerance, RhinoMath.ZeroTolerance);
             if (intersections != null)
             {
                 if (intersections.Count > 0)
@@ -752,35 +738,35 @@ namespace MitaRex.StoneSetting.CirclesArray
                 {
                     double diam = Math.Round(this.lst_circle[i].Radius * 2, 2);
 
-                    double mydiam = 0;
+                    double chordParameter = 0;
                     Rhino.Display.Text3d text = new Rhino.Display.Text3d(diam.ToString());
-                    chord.ClosestPoint(lst_circle[i].Center, out mydiam);
-                    Vector3d tngrv = chord.TangentAt(mydiam);
-                    Vector3d pode = Vector3d.CrossProduct(lst_circle[i].Plane.ZAxis, -tngrv);
+                    chord.ClosestPoint(lst_circle[i].Center, out chordParameter);
+                    Vector3d tangent = chord.TangentAt(chordParameter);
+                    Vector3d textXAxis = Vector3d.CrossProduct(lst_circle[i].Plane.ZAxis, -tangent);
 
                     double radius = lst_circle[i].Diameter / 2;
 
-                    Plane po = new Plane(text.BoundingBox.Center, pode, tngrv);
+                    Plane textPlane = new Plane(text.BoundingBox.Center, textXAxis, tangent);
 
-                    po.Origin = new Point3d(lst_circle[i].Center.X, lst_circle[i].Center.Y + radius, lst_circle[i].Center.Z);
+                    textPlane.Origin = new Point3d(lst_circle[i].Center.X, lst_circle[i].Center.Y + radius, lst_circle[i].Center.Z);
 
                     if (i == 0)
                     {
-                        e.Display.DrawCircle(lst_circle[i], System.Drawing.Color.Blue);
+                        e.Display.DrawCircle(lst_circle[i], Color.Blue);
 
-                        e.Display.Draw3dText(diam.ToString(), System.Drawing.Color.Black, po, lst_circle[i].Diameter / 4, "Arial");
+                        e.Display.Draw3dText(diam.ToString(), Color.Black, textPlane, lst_circle[i].Diameter / 4, "Arial");
                     }
                     else if (i == lst_circle.Count - 1)
                     {
-                        e.Display.DrawCircle(lst_circle[i], System.Drawing.Color.Red);
+                        e.Display.DrawCircle(lst_circle[i], Color.Red);
 
-                        e.Display.Draw3dText(diam.ToString(), System.Drawing.Color.Black, po, lst_circle[i].Diameter / 4, "Arial");
+                        e.Display.Draw3dText(diam.ToString(), Color.Black, textPlane, lst_circle[i].Diameter / 4, "Arial");
                     }
                     else
                     {
-                        e.Display.DrawCircle(lst_circle[i], System.Drawing.Color.Black);
+                        e.Display.DrawCircle(lst_circle[i], Color.Black);
 
-                        e.Display.Draw3dText(diam.ToString(), System.Drawing.Color.Black, po, lst_circle[i].Diameter / 5, "Arial");
+                        e.Display.Draw3dText(diam.ToString(), Color.Black, textPlane, lst_circle[i].Diameter / 5, "Arial");
                     }
                 }
             }
