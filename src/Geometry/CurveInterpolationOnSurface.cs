@@ -23,15 +23,15 @@ namespace MitaRex.Geometry
     public class CurveInterpolationOnSurface : NorvirenBase
     {
         /// <summary>
-        /// Used to identefy a control point of an edge in DocObject data.
+        /// Used to identify a control point of an edge in DocObject data.
         /// </summary>
         public const string _POINTS_ = "_POINTS_";
         /// <summary>
-        /// Used to identefy the type of curve, C for curve or P for polyline.
+        /// Used to identify the type of curve, C for curve or P for polyline.
         /// </summary>
         public const string _TYPE_ = "_TYPE_";
         /// <summary>
-        /// Closed is used to identefy if an edge is closed or not
+        /// Closed is used to identify if an edge is closed or not
         /// </summary>
         public const string _CLOSED_ = "_CLOSED_";
 
@@ -112,13 +112,13 @@ namespace MitaRex.Geometry
                             switch (_CurrentObj.Geometry().ObjectType)
                             {
                                 case ObjectType.Brep:
-                                    valid = (_CurrentObj.Geometry() as Brep).ClosestPoint(pts[0], out Point3d cp, out ComponentIndex ci, out double s, out double t, 0.5, out Vector3d _);
+                                    valid = (_CurrentObj.Geometry() as Brep).ClosestPoint(pts[0], out _, out _, out _, out _, 0.5, out _);
                                     break;
                                 case ObjectType.Mesh:
                                     valid = _CurrentObj.Geometry() is Mesh m && m.ClosestMeshPoint(pts[0], 0.5) != null;
                                     break;
                                 case ObjectType.SubD:
-                                    valid = (_CurrentObj.Geometry() as SubD).ToBrep().ClosestPoint(pts[0], out Point3d cps, out ComponentIndex cis, out double ss, out double ts, 0.5, out Vector3d _a);
+                                    valid = (_CurrentObj.Geometry() as SubD).ToBrep().ClosestPoint(pts[0], out _, out _, out _, out _, 0.5, out _);
                                     break;
                             }
                         }
@@ -199,10 +199,9 @@ namespace MitaRex.Geometry
                         CurrentDocument.Objects.Lock(_CurrentId, true);
                         _PointsOnSurface = S3DDocument.LoadPointsList(_CurrentId, _POINTS_);
                         _PointsHistory.Add(_PointsOnSurface);
-                        var isPolyline = false;
                         var type = S3DDocument.GetUserString(_CurrentId, _TYPE_);
                         var closed = S3DDocument.GetBoolean(_CurrentId, _CLOSED_, false);
-                        isPolyline = type == "P" ? true : false;
+                        var isPolyline = type == "P";
                         GlobalHook = Hook.AppEvents();
                         int idx = SelectCurvePoint();
                         if (idx != -1)
@@ -218,7 +217,7 @@ namespace MitaRex.Geometry
             }
             finally
             {
-                GlobalHook.KeyPress -= new KeyPressEventHandler(GlobalHook_KeyPress);
+                GlobalHook.KeyPress -= GlobalHook_KeyPress;
                 CurrentDocument.Views.RedrawEnabled = true;
                 CurrentDocument.Views.Redraw();
             }
@@ -232,15 +231,15 @@ namespace MitaRex.Geometry
             {
                 Check();
                 ActionType action = ActionType.Continue;
-                int lt = 0;
-                int ct = 0;
+                int lineTypeIndex = 0;
+                int curveTypeIndex = 0;
                 if (CloseOnExit)
                 {
-                    ct = 1;
+                    curveTypeIndex = 1;
                 }
                 if (UsePolyline)
                 {
-                    lt = 1;
+                    lineTypeIndex = 1;
                 }
                 Result res = Result.Success;
                 _PointsOnSurface = new List<Point3d>();
@@ -256,13 +255,13 @@ namespace MitaRex.Geometry
                 if (_CurrentObj != null)
                 {
                     Curve curveOnSurface = null;
-                    Point3d thirdPt = new Point3d();
+                    Point3d pickedPoint = new Point3d();
                     GeometryBase surface = _CurrentObj.Geometry();
                     IEnumerable<Point3d> allPoints = new List<Point3d>();
                     using (var gp = new InterpolationOnSurfaceGetPoint(FeatureId, UsePolyline))
                     {
-                        int lineTypeOption = gp.AddOptionList(new LocalizeStringPair("LineType", Translation.Type), lineTypes, lt);
-                        int closeOption = gp.AddOptionList(new LocalizeStringPair("CurveType", Translation.Curve), curveTypes, ct);
+                        int lineTypeOption = gp.AddOptionList(new LocalizeStringPair("LineType", Translation.Type), lineTypes, lineTypeIndex);
+                        int closeOption = gp.AddOptionList(new LocalizeStringPair("CurveType", Translation.Curve), curveTypes, curveTypeIndex);
 
                         if (surface is Mesh)
                         {
@@ -295,8 +294,8 @@ namespace MitaRex.Geometry
                             {
                                 gp.SetConduitPoints(_PointsOnSurface, surface);
                             }
-                            var tmp_getresult = gp.Get();
-                            if (tmp_getresult == Rhino.Input.GetResult.Option)
+                            var getResult = gp.Get();
+                            if (getResult == Rhino.Input.GetResult.Option)
                             {
                                 if (gp.OptionIndex() == lineTypeOption)
                                 {
@@ -328,10 +327,10 @@ namespace MitaRex.Geometry
                                     res = Result.Success;
                                 }
                             }
-                            else if (tmp_getresult == Rhino.Input.GetResult.Point)
+                            else if (getResult == Rhino.Input.GetResult.Point)
                             {
-                                thirdPt = gp.Point();
-                                _PointsOnSurface.Add(thirdPt);
+                                pickedPoint = gp.Point();
+                                _PointsOnSurface.Add(pickedPoint);
                                 res = Result.Success;
                                 first = true;
                             }
@@ -356,9 +355,9 @@ namespace MitaRex.Geometry
                                 {
                                     prevId = CurrentDocument.Objects.Add(curveOnSurface);
                                 }
-                                else if (tmp_getresult == Rhino.Input.GetResult.Point)
+                                else if (getResult == Rhino.Input.GetResult.Point)
                                 {
-                                    prevId = CurrentDocument.Objects.AddPoint(thirdPt);
+                                    prevId = CurrentDocument.Objects.AddPoint(pickedPoint);
                                 }
 
                                 if (prevId != Guid.Empty)
@@ -420,7 +419,7 @@ namespace MitaRex.Geometry
             finally
             {
                 first = false;
-                GlobalHook.KeyPress -= new System.Windows.Forms.KeyPressEventHandler(GlobalHook_KeyPress);
+                GlobalHook.KeyPress -= GlobalHook_KeyPress;
                 CurrentDocument.Views.RedrawEnabled = true;
                 CurrentDocument.Views.Redraw();
 
@@ -504,7 +503,7 @@ namespace MitaRex.Geometry
         /// Constructor
         /// </summary>
         /// <param name="featureId">Defines the feature id</param>
-        /// <param name="createPolyline">Defines if will use PolyLine or Nurbas curve</param>
+        /// <param name="createPolyline">Defines if will use PolyLine or NURBS curve</param>
         public InterpolationOnSurfaceGetPoint(int featureId, bool createPolyline) : base()
         {
             _Geometry = new S3DGeometry((NorvirenFeatures)featureId);

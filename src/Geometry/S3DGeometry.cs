@@ -22,8 +22,7 @@ namespace MitaRex.Geometry
         }
         public Point3d GetMidPoint(Point3d p0, Point3d p1)
         {
-            Point3d mid = new Point3d((p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2, (p0.Z + p1.Z) / 2);
-            return mid;
+            return new Point3d((p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2, (p0.Z + p1.Z) / 2);
         }
         public PolyCurve PolyCurveOnSurface(GeometryBase surface, IEnumerable<Point3d> points, bool closed = false)
         {
@@ -33,7 +32,6 @@ namespace MitaRex.Geometry
                 CheckFeature = false;
                 if (points != null && points.Count() > 1)
                 {
-                    List<Curve> list = new List<Curve>();
                     Point3d p0 = new Point3d();
                     Point3d p1 = new Point3d();
                     PolyCurve pcurve = new PolyCurve();
@@ -52,7 +50,7 @@ namespace MitaRex.Geometry
                         Curve curve = CurveOnSurface(surface, pts);
                         pcurve.Append(curve);
                     }
-                        return pcurve;
+                    return pcurve;
                 }
                 return null;
             }
@@ -86,14 +84,13 @@ namespace MitaRex.Geometry
                     }
                     if (surface is Mesh)
                     {
-                        var ncurve = curve.PullToMesh(surface as Mesh, RhinoMath.ZeroTolerance);
-                        return ncurve;
+                        return curve.PullToMesh(surface as Mesh, RhinoMath.ZeroTolerance);
                     }
 
-                    int devider =(int)(curve.GetLength() / 0.020);
+                    int divisions =(int)(curve.GetLength() / 0.020);
                     PointCloud points_cloud = new PointCloud();
                     Point3d[] pts;
-                    if (curve.DivideByCount(devider, true, out pts) == null) return null;
+                    if (curve.DivideByCount(divisions, true, out pts) == null) return null;
                     points_cloud.AddRange(pts);
                     points_cloud.Add(curve.PointAtEnd);
                     var temp_points = new List<Point3d>();
