@@ -96,11 +96,7 @@ namespace MitaRex.Helpers
 
         public static bool isPositive(Curve crv)
         {
-            Plane plane;
-
-            plane = default(Plane);
-
-            crv.TryGetPlane(out plane, 0.00000000023283064365386963);
+            crv.TryGetPlane(out Plane plane, RhinoMath.ZeroTolerance);
             if (plane.ZAxis.Z < 0.0)
             {
                 return false;
@@ -191,24 +187,24 @@ namespace MitaRex.Helpers
     {
         public SmartMRhinoGetObject(GetObject Selected)
         {
-            DoNotSelectd = new List<Guid>();
+            DoNotSelect = new List<Guid>();
             if (Selected != null)
             {
                 if (Selected.ObjectCount > 0)
                 {
                     for (int i = 0; i < Selected.ObjectCount; i++)
                     {
-                        DoNotSelectd.Add(Selected.Object(i).ObjectId);
+                        DoNotSelect.Add(Selected.Object(i).ObjectId);
                     }
                 }
             }
         }
-        public List<Guid> DoNotSelectd { get; set; }
+        public List<Guid> DoNotSelect { get; set; }
 
         public override bool CustomGeometryFilter(RhinoObject rhObject, GeometryBase geometry, ComponentIndex componentIndex)
         {
             ObjRef obj = new ObjRef(rhObject);
-            if (DoNotSelectd.Contains(obj.ObjectId))
+            if (DoNotSelect.Contains(obj.ObjectId))
             {
                 return false;
             }
