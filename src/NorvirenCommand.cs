@@ -59,12 +59,12 @@ namespace MitaRex
         {
             get
             {
-                var PlugIn = this.PlugIn as NorvirenDockerPlugIn<T>;
+                var plugIn = PlugIn as NorvirenDockerPlugIn<T>;
 
-                if (PlugIn == null)
+                if (plugIn == null)
                     return default;
 
-                var dockBarInstance = PlugIn.CurrentBarInstance;
+                var dockBarInstance = plugIn.CurrentBarInstance;
 
                 if (dockBarInstance == null)
                     return default;
@@ -94,9 +94,6 @@ namespace MitaRex
         {
             get
             {
-                if (this == null)
-                    return default;
-
                 var dockBarInstance = CurrentBarInstance;
 
                 if (dockBarInstance == null)

@@ -61,12 +61,7 @@ namespace MitaRex.GUI
                         {
                             string name = System.IO.Path.GetFileName(translationFile);
                             string appdataFile = System.IO.Path.Combine(TranslatorSession._DATA_PATH, name);
-                            bool copyFile = false;
-                            if(System.IO.File.GetLastWriteTime(translationFile) > System.IO.File.GetLastWriteTime(appdataFile))
-                            {
-                                copyFile = true;
-                            }
-                            if(copyFile)
+                            if (System.IO.File.GetLastWriteTime(translationFile) > System.IO.File.GetLastWriteTime(appdataFile))
                             {
                                 System.IO.File.Delete(appdataFile);
                                 System.IO.File.Copy(translationFile, appdataFile, true);
@@ -288,8 +283,7 @@ namespace MitaRex.GUI
             }
             else
             {
-                Control _control = Control;
-                SetCaptionValue(String.Format("{0}.{1}", this.Name, _control.Name), _control.Text);
+                SetCaptionValue(String.Format("{0}.{1}", this.Name, Control.Name), Control.Text);
 
                 foreach (Control _child_control in Control.Controls)
                 {

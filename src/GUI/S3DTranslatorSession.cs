@@ -81,8 +81,7 @@ namespace MitaRex.GUI
 
         public static string GetFileName(string Lang)
         {
-            string _fileName = CurrentPlugin.Name;
-            return $"{_fileName}-{Lang}.lang";
+            return $"{CurrentPlugin.Name}-{Lang}.lang";
         }
 
         public static Translator GetTranslator(string Filename)

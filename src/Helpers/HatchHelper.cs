@@ -15,7 +15,7 @@ namespace MitaRex.Helpers
                 attr.LayerIndex = layer;
                 attr.ColorSource = ObjectColorSource.ColorFromLayer;
 
-                var hatches = Rhino.Geometry.Hatch.Create(circle.ToNurbsCurve(), 0, 0.0, 0.0, RhinoMath.ZeroTolerance);
+                var hatches = Hatch.Create(circle.ToNurbsCurve(), 0, 0.0, 0.0, RhinoMath.ZeroTolerance);
 
                 if (hatches != null && hatches.Length > 0)
                     return doc.Objects.AddHatch(hatches[0], attr);

@@ -43,9 +43,7 @@ namespace MitaRex.Helpers
                 if (rhObj.Object() == null)
                     return false;
 
-                var returnVal = false;
-
-                returnVal = rhObj.Object().Attributes.DeleteUserString(key);
+                var returnVal = rhObj.Object().Attributes.DeleteUserString(key);
                 rhObj.Object().CommitChanges();
 
                 return returnVal;
@@ -154,15 +152,15 @@ namespace MitaRex.Helpers
             return string.Empty;
         }
 
-        public static bool ReadData(Guid m_uiid, ref string data, string key)
+        public static bool ReadData(Guid objGuid, ref string data, string key)
         {
             try
             {
-                var RhObj = new ObjRef(RhinoDoc.ActiveDoc, m_uiid);
+                var rhObj = new ObjRef(RhinoDoc.ActiveDoc, objGuid);
 
-                if (RhObj == null) return false;
+                if (rhObj == null) return false;
 
-                data = RhObj.Object().Attributes.GetUserString(key);
+                data = rhObj.Object().Attributes.GetUserString(key);
 
                 if (!string.IsNullOrEmpty(data))
                 {
@@ -185,9 +183,7 @@ namespace MitaRex.Helpers
                 if (rhObj.Object() == null)
                     return false;
 
-                var returnVal = false;
-
-                returnVal = rhObj.Object().Attributes.SetUserString(key, data);
+                var returnVal = rhObj.Object().Attributes.SetUserString(key, data);
                 rhObj.Object().CommitChanges();
 
                 return returnVal;

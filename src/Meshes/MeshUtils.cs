@@ -20,14 +20,13 @@ namespace MitaRex.Meshes
 
             // Create Plane Array
             List<Plane> planeArray = new List<Plane>();
-            Plane plane1 = Plane.WorldXY;
 
             // Create the planes
             int numberOfPlanes = (int)((endpt.Z - basept.Z) / ZLayer);
-            for (int plano = 0; plano < numberOfPlanes; plano++)
+            for (int planeIndex = 0; planeIndex < numberOfPlanes; planeIndex++)
             {
-                Plane plane = new Plane(plane1);
-                plane.Origin = new Point3d(plane.Origin.X, plane.Origin.Y, basept.Z + plano * ZLayer);
+                Plane plane = new Plane(Plane.WorldXY);
+                plane.Origin = new Point3d(plane.Origin.X, plane.Origin.Y, basept.Z + planeIndex * ZLayer);
                 planeArray.Add(plane);
             }
 
