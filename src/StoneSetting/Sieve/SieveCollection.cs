@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Drawing;
 using System.Globalization;
 using System.Linq;
 
@@ -69,9 +68,6 @@ namespace MitaRex.StoneSetting.Sieve
             DataColumn price = new DataColumn("Price/Kt");
             price.DataType = typeof(decimal);
 
-            DataColumn color = new DataColumn("Color");
-            color.DataType = typeof(Color);
-
             table.Columns.Add(diameter);
             table.Columns.Add(weight);
             table.Columns.Add(hexColor);
@@ -80,7 +76,7 @@ namespace MitaRex.StoneSetting.Sieve
 
             foreach (SieveRow row in Values)
             {
-                System.Data.DataRow dataRow = table.NewRow();
+                DataRow dataRow = table.NewRow();
                 dataRow[0] = row.Diameter;
                 dataRow[1] = row.Carats;
                 dataRow[2] = row.HexColor;
@@ -97,7 +93,7 @@ namespace MitaRex.StoneSetting.Sieve
         {
             get
             {
-                return this._Items as Dictionary<decimal, SieveRow>;
+                return _Items;
             }
         }
 
@@ -185,7 +181,7 @@ namespace MitaRex.StoneSetting.Sieve
                 {
                     string[] values = sieveLine.Split(';');
                     string diameter = values[0].Trim("\"".ToCharArray());
-                    string doubleCt = values[1].Trim("\"".ToCharArray());
+                    string carats = values[1].Trim("\"".ToCharArray());
                     string hexColor = values[3].Trim("\"".ToCharArray());
                     string price = "0";
                     if (values.Length == 5)
@@ -194,10 +190,10 @@ namespace MitaRex.StoneSetting.Sieve
                     {
                         diameter = "-1";
                         hexColor = values[1].Trim("\"".ToCharArray());
-                        doubleCt = "0";
+                        carats = "0";
                     }
                     if (decimal.TryParse(diameter, NumberStyles.Float, new CultureInfo("en-us"), out decimal diam) &&
-                        decimal.TryParse(doubleCt, NumberStyles.Float, new CultureInfo("en-us"), out decimal carat) &&
+                        decimal.TryParse(carats, NumberStyles.Float, new CultureInfo("en-us"), out decimal carat) &&
                         int.TryParse(hexColor, out int intColor) &&
                         decimal.TryParse(price, NumberStyles.Float, new CultureInfo("en-us"), out decimal prc))
                     {

@@ -151,8 +151,7 @@ namespace MitaRex.StoneSetting.Sieve
                         foreach (string line in lines)
                         {
                             line.Trim();
-                            string tmp = line.Replace("\"", "");
-                            collection.Add(tmp);
+                            collection.Add(line.Replace("\"", ""));
                         }
 
                         Directory.CreateDirectory(Path.GetDirectoryName(defaultSievePath));
@@ -191,18 +190,18 @@ namespace MitaRex.StoneSetting.Sieve
                     {
                         if (row.Key >= 0)
                         {
-                            StringBuilder tmp = new StringBuilder();
-                            tmp.Append("\"" + row.Value.Diameter.ToString(CultureInfo.InvariantCulture) + "\";");
-                            tmp.Append("\"" + row.Value.Carats.ToString(CultureInfo.InvariantCulture) + "\";");
-                            tmp.Append("\"" + row.Value.Description + "\";");
-                            string etmplColor = (SieveHelper.FromHex(row.Value.HexColor)).ToArgb().ToString();
-                            tmp.Append("\"" + etmplColor + "\";");
-                            tmp.Append("\"" + row.Value.Price.ToString(CultureInfo.InvariantCulture) + "\"");
-                            sw.WriteLine(tmp.ToString());
+                            StringBuilder line = new StringBuilder();
+                            line.Append("\"" + row.Value.Diameter.ToString(CultureInfo.InvariantCulture) + "\";");
+                            line.Append("\"" + row.Value.Carats.ToString(CultureInfo.InvariantCulture) + "\";");
+                            line.Append("\"" + row.Value.Description + "\";");
+                            string color = SieveHelper.FromHex(row.Value.HexColor).ToArgb().ToString();
+                            line.Append("\"" + color + "\";");
+                            line.Append("\"" + row.Value.Price.ToString(CultureInfo.InvariantCulture) + "\"");
+                            sw.WriteLine(line.ToString());
                         }
                     }
-                    string colorHex = (matColor).ToArgb().ToString();
-                    sw.WriteLine("\"[basecolor]\";\"" + colorHex + "\";\"\";\"\"");
+                    string baseColor = matColor.ToArgb().ToString();
+                    sw.WriteLine("\"[basecolor]\";\"" + baseColor + "\";\"\";\"\"");
                 }
 
             }
@@ -1337,10 +1336,10 @@ namespace MitaRex.StoneSetting.Sieve
 
                 doc.PageUnitSystem = UnitSystem.Millimeters;
 
-                RhinoPageView pagevw = doc.Views.FirstOrDefault(v => v is RhinoPageView && ((RhinoPageView)v).PageName == "Map_" + GetSieveNumber().ToString()) as RhinoPageView;
+                RhinoPageView pagevw = doc.Views.FirstOrDefault(v => v is RhinoPageView page && page.PageName == "Map_" + GetSieveNumber().ToString()) as RhinoPageView;
 
                 if (pagevw == null)
-                    pagevw = doc.Views.AddPageView(string.Format("{1}_{0}", GetSieveNumber().ToString(), "Map"), 1189, 841);
+                    pagevw = doc.Views.AddPageView("Map_" + GetSieveNumber().ToString(), 1189, 841);
 
                 if (pagevw != null)
                 {
@@ -1353,45 +1352,45 @@ namespace MitaRex.StoneSetting.Sieve
 
                     var dets = pagevw.GetDetailViews();
 
-                    DetailViewObject det = null;
-                    DetailViewObject det2 = null;
-                    DetailViewObject det3 = null;
+                    DetailViewObject skinDetail = null;
+                    DetailViewObject perspectiveDetail = null;
+                    DetailViewObject textDetail = null;
 
                     if (dets != null && dets.Length > 0)
                     {
-                        det = dets.FirstOrDefault(d => d.DescriptiveTitle.Contains("Skin"));
-                        det2 = dets.FirstOrDefault(d => d.DescriptiveTitle.Contains("Perspective"));
-                        det3 = dets.FirstOrDefault(d => d.DescriptiveTitle.Contains("Text"));
+                        skinDetail = dets.FirstOrDefault(d => d.DescriptiveTitle.Contains("Skin"));
+                        perspectiveDetail = dets.FirstOrDefault(d => d.DescriptiveTitle.Contains("Perspective"));
+                        textDetail = dets.FirstOrDefault(d => d.DescriptiveTitle.Contains("Text"));
                     }
 
-                    if (det == null)
-                        det = pagevw.AddDetailView("Skin", pt0, pt5, DefinedViewportProjection.Top);
+                    if (skinDetail == null)
+                        skinDetail = pagevw.AddDetailView("Skin", pt0, pt5, DefinedViewportProjection.Top);
 
-                    if (det2 == null)
-                        det2 = pagevw.AddDetailView("Perspective", pt1, pt3, DefinedViewportProjection.Perspective);
+                    if (perspectiveDetail == null)
+                        perspectiveDetail = pagevw.AddDetailView("Perspective", pt1, pt3, DefinedViewportProjection.Perspective);
 
-                    if (det3 == null)
-                        det3 = pagevw.AddDetailView("Text", pt4, pt6, DefinedViewportProjection.Top);
+                    if (textDetail == null)
+                        textDetail = pagevw.AddDetailView("Text", pt4, pt6, DefinedViewportProjection.Top);
 
-                    if (det != null)
+                    if (skinDetail != null)
                     {
-                        det.Viewport.ZoomExtents();
-                        det.DetailGeometry.IsProjectionLocked = true;
-                        det.CommitChanges();
+                        skinDetail.Viewport.ZoomExtents();
+                        skinDetail.DetailGeometry.IsProjectionLocked = true;
+                        skinDetail.CommitChanges();
                     }
 
-                    if (det2 != null)
+                    if (perspectiveDetail != null)
                     {
-                        det2.Viewport.ZoomExtents();
-                        det2.CommitChanges();
+                        perspectiveDetail.Viewport.ZoomExtents();
+                        perspectiveDetail.CommitChanges();
                     }
 
-                    if (det3 != null)
+                    if (textDetail != null)
                     {
-                        det3.DetailGeometry.IsProjectionLocked = true;
+                        textDetail.DetailGeometry.IsProjectionLocked = true;
 
-                        det3.Viewport.ZoomExtents();
-                        det3.CommitChanges();
+                        textDetail.Viewport.ZoomExtents();
+                        textDetail.CommitChanges();
                     }
 
                     HideLayers(doc);
@@ -1434,29 +1433,21 @@ namespace MitaRex.StoneSetting.Sieve
 
             pl.OriginX += 6;
 
-
-
             CreateTextEntity(doc, pl, "Diameter", 8d / 10, layIndex);
 
             pl.OriginX += 6;
-
 
             CreateTextEntity(doc, pl, "Description", 8d / 10, layIndex);
 
             pl.OriginX += 6;
 
-
-
             CreateTextEntity(doc, pl, "Carats", 8.0 / 10, layIndex);
 
             pl.OriginX += 6;
 
-
-
             CreateTextEntity(doc, pl, "Price", 8.0 / 10 , layIndex);
 
             pl.OriginX += 6;
-
 
             CreateTextEntity(doc, pl, "Quantity", 8.0 / 10, layIndex);
 
@@ -1481,29 +1472,22 @@ namespace MitaRex.StoneSetting.Sieve
 
                 pl.OriginX += 6;
 
-
                 CreateTextEntity(doc, pl, row.Row.Diameter.ToString(), 8.0 / 10, layIndex);
 
                 pl.OriginX += 6;
-
 
                 if (!string.IsNullOrEmpty(row.Row.Description))
                     CreateTextEntity(doc, pl, row.Row.Description, 8.0 / 10, layIndex);
 
                 pl.OriginX += 6;
 
-
-
                 CreateTextEntity(doc, pl, row.GetTotKt().ToString(), 8.0 / 10, layIndex);
 
                 pl.OriginX += 6;
 
-
-
                 CreateTextEntity(doc, pl, row.GetTotPrice().ToString(), 8.0 / 10, layIndex);
 
                 pl.OriginX += 6;
-
 
                 CreateTextEntity(doc, pl, row.Quantity.ToString(), 8.0 / 10, layIndex);
 

@@ -42,8 +42,7 @@ namespace MitaRex.StoneSetting.Sieve
         {
             try
             {
-                Circle c;
-                return IsCircle(rhObj, out c);
+                return IsCircle(rhObj, out _);
             }
             catch (Exception ex)
             {
@@ -59,15 +58,15 @@ namespace MitaRex.StoneSetting.Sieve
                 if (string.IsNullOrEmpty(color))
                     return System.Drawing.Color.Transparent;
 
-                string colrEdit = color.Replace("#", string.Empty);
+                string hex = color.Replace("#", string.Empty);
                 NumberStyles ns = NumberStyles.HexNumber;
-                int red = int.Parse(colrEdit.Substring(0, 2), ns);
-                int green = int.Parse(colrEdit.Substring(2, 2), ns);
-                int blue = int.Parse(colrEdit.Substring(4, 2), ns);
+                int red = int.Parse(hex.Substring(0, 2), ns);
+                int green = int.Parse(hex.Substring(2, 2), ns);
+                int blue = int.Parse(hex.Substring(4, 2), ns);
                 int alpha = 255;
-                if (colrEdit.Length == 8)
+                if (hex.Length == 8)
                 {
-                    alpha = int.Parse(colrEdit.Substring(6, 2), ns);
+                    alpha = int.Parse(hex.Substring(6, 2), ns);
                 }
                 return System.Drawing.Color.FromArgb(alpha, red, green, blue);
             }
@@ -77,7 +76,7 @@ namespace MitaRex.StoneSetting.Sieve
             }
         }
 
-        public static bool IsCircle(RhinoObject obj, out Rhino.Geometry.Circle circle)
+        public static bool IsCircle(RhinoObject obj, out Circle circle)
         {
             try
             {
@@ -107,7 +106,7 @@ namespace MitaRex.StoneSetting.Sieve
             {
                 if (obj != null)
                 {
-                    if (obj.Geometry as Hatch is Hatch h)
+                    if (obj.Geometry is Hatch h)
                     {
                         hatch = h;
                         return true;
@@ -126,11 +125,11 @@ namespace MitaRex.StoneSetting.Sieve
         {
             try
             {
-                bool surface = IsCircle(obj, out Circle c);
-                bool hatch = IsHatch(obj, out Hatch h);
-                bool intext = IsText(obj, out TextEntity t);
-                bool textDot = IsTextDot(obj, out TextDot td);
-                return surface || hatch || intext || textDot;
+                bool circle = IsCircle(obj, out _);
+                bool hatch = IsHatch(obj, out _);
+                bool text = IsText(obj, out _);
+                bool textDot = IsTextDot(obj, out _);
+                return circle || hatch || text || textDot;
             }
             catch (Exception ex)
             {
@@ -144,7 +143,7 @@ namespace MitaRex.StoneSetting.Sieve
             {
                 if (obj != null)
                 {
-                    if (obj.Geometry as TextEntity is TextEntity t)
+                    if (obj.Geometry is TextEntity t)
                     {
                         text = t;
                         return true;
@@ -165,7 +164,7 @@ namespace MitaRex.StoneSetting.Sieve
             {
                 if (obj != null)
                 {
-                    if (obj.Geometry as TextDot is TextDot t)
+                    if (obj.Geometry is TextDot t)
                     {
                         text = t;
                         return true;
@@ -247,8 +246,7 @@ namespace MitaRex.StoneSetting.Sieve
         {
             try
             {
-                Hatch h;
-                return IsHatch(rhObj, out h);
+                return IsHatch(rhObj, out _);
             }
             catch (Exception ex)
             {

@@ -1,3 +1,4 @@
+using MitaRex.Helpers;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
@@ -347,9 +348,9 @@ namespace MitaRex.StoneSetting.Sieve
         {
             try
             {
-                foreach (SieveTableRow rows in Rows)
+                foreach (SieveTableRow tableRow in Rows)
                 {
-                    Stone stone = rows.Find(id);
+                    Stone stone = tableRow.Find(id);
                     if (stone != null) { return stone; }
                 }
                 return null;
@@ -630,10 +631,9 @@ namespace MitaRex.StoneSetting.Sieve
                     RhinoObject circleObj = doc.Objects.FindId(stone.Circle);
                     if (circleObj != null && SieveHelper.IsCircle(circleObj, out Circle currCircle))
                     {
-                        RhinoObject textObj = doc.Objects.FindId(stone.Text);
                         Circle circle = new Circle(currCircle.Plane, currCircle.Center, ((double)row.Diameter / 2));
                         int layerIndex = Helper.GetLayerIndex(doc, row.Diameter, SieveHelper.FromHex(row.HexColor));
-                        Hatch hatch = MitaRex.Helpers.HatchHelper.CreateRoundHatch(circle);
+                        Hatch hatch = HatchHelper.CreateRoundHatch(circle);
                         currStone.DeleteTexts(doc);
                         if (textType != 5)
                         {
@@ -672,13 +672,13 @@ namespace MitaRex.StoneSetting.Sieve
                         targetRow = new SieveTableRow() { Row = row };
                         Rows.Add(targetRow);
                     }
-                    SieveTableRow correctRow = Rows.FirstOrDefault(r => r.Stones.Contains(currStone));
-                    if (correctRow == null) { throw new Exception("Could not find the row of the stone"); }
-                    if (correctRow != targetRow)
+                    SieveTableRow sourceRow = Rows.FirstOrDefault(r => r.Stones.Contains(currStone));
+                    if (sourceRow == null) { throw new Exception("Could not find the row of the stone"); }
+                    if (sourceRow != targetRow)
                     {
                         targetRow.Stones.Add(currStone);
-                        correctRow.Stones.Remove(currStone);
-                        if (correctRow.Quantity == 0) { Remove(correctRow); }
+                        sourceRow.Stones.Remove(currStone);
+                        if (sourceRow.Quantity == 0) { Remove(sourceRow); }
                     }
                     return true;
                 }
@@ -713,10 +713,9 @@ namespace MitaRex.StoneSetting.Sieve
                     RhinoObject circleObj = doc.Objects.FindId(stone.Circle);
                     if (circleObj != null && SieveHelper.IsCircle(circleObj, out Circle currCircle))
                     {
-                        RhinoObject textObj = doc.Objects.FindId(stone.Text);
                         Circle circle = new Circle(currCircle.Plane, currCircle.Center, ((double)row.Diameter / 2));
                         int layerIndex = Helper.GetLayerIndex(doc, row.Diameter, SieveHelper.FromHex(row.HexColor));
-                        Hatch hatch = MitaRex.Helpers.HatchHelper.CreateRoundHatch(circle);
+                        Hatch hatch = HatchHelper.CreateRoundHatch(circle);
                         currStone.DeleteTexts(doc);
                         if (textType != 5)
                         {
@@ -754,13 +753,13 @@ namespace MitaRex.StoneSetting.Sieve
                         targetRow = new SieveTableRow() { Row = row };
                         Rows.Add(targetRow);
                     }
-                    SieveTableRow correctRow = Rows.FirstOrDefault(r => r.Stones.Contains(currStone));
-                    if (correctRow == null) { throw new Exception("Could not find the row of the stone"); }
-                    if (correctRow != targetRow)
+                    SieveTableRow sourceRow = Rows.FirstOrDefault(r => r.Stones.Contains(currStone));
+                    if (sourceRow == null) { throw new Exception("Could not find the row of the stone"); }
+                    if (sourceRow != targetRow)
                     {
                         targetRow.Stones.Add(currStone);
-                        correctRow.Stones.Remove(currStone);
-                        if (correctRow.Quantity == 0) { Remove(correctRow); }
+                        sourceRow.Stones.Remove(currStone);
+                        if (sourceRow.Quantity == 0) { Remove(sourceRow); }
                     }
                     return true;
                 }
@@ -782,17 +781,16 @@ namespace MitaRex.StoneSetting.Sieve
         {
             try
             {
-                RhinoDoc doc = RhinoDoc.ActiveDoc;
-                foreach (SieveTableRow stableRow in Rows)
+                foreach (SieveTableRow tableRow in Rows)
                 {
-                    decimal diam = stableRow.Row.Diameter;
+                    decimal diam = tableRow.Row.Diameter;
                     if (sieve.ContainsKey(diam))
                     {
-                        stableRow.Row = sieve[diam];
+                        tableRow.Row = sieve[diam];
                     }
                     else
                     {
-                        stableRow.Row = sieve[sieve.Values.Where(r => r.Diameter < diam).Max(r => r.Diameter)];
+                        tableRow.Row = sieve[sieve.Values.Where(r => r.Diameter < diam).Max(r => r.Diameter)];
                     }
                 }
             }
@@ -814,20 +812,20 @@ namespace MitaRex.StoneSetting.Sieve
             try
             {
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
-                foreach (SieveTableRow stableRow in Rows.ToList())
+                foreach (SieveTableRow tableRow in Rows.ToList())
                 {
-                    decimal diam = stableRow.Row.Diameter;
+                    decimal diam = tableRow.Row.Diameter;
                     if (sieve.ContainsKey(diam))
                     {
-                        stableRow.Row = sieve[diam];
+                        tableRow.Row = sieve[diam];
                     }
                     else
                     {
-                        stableRow.Row = sieve[sieve.Values.Where(r => r.Diameter < diam).Max(r => r.Diameter)];
+                        tableRow.Row = sieve[sieve.Values.Where(r => r.Diameter < diam).Max(r => r.Diameter)];
                     }
-                    foreach (Stone stone in stableRow.Stones.ToList())
+                    foreach (Stone stone in tableRow.Stones.ToList())
                     {
-                        UpdateStone(doc, stone, stableRow.Row, textDot, textType);
+                        UpdateStone(doc, stone, tableRow.Row, textDot, textType);
                     }
                 }
             }
@@ -836,7 +834,5 @@ namespace MitaRex.StoneSetting.Sieve
                 throw new Exception("SieveTable.UpdateTable(): " + ex.Message);
             }
         }
-
-
     }
 }

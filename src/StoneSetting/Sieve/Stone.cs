@@ -29,7 +29,7 @@ namespace MitaRex.StoneSetting.Sieve
         #region Public methods
 
         /// <summary>
-        /// Удаление сита
+        /// Deletes the stone's circle, hatch and texts.
         /// </summary>
         public void Delete(RhinoDoc doc)
         {
@@ -47,7 +47,7 @@ namespace MitaRex.StoneSetting.Sieve
         }
 
         /// <summary>
-        /// Обнуление пользовательского ввода внутри круга
+        /// Deletes the stone's hatch and texts, keeping its circle.
         /// </summary>
         /// <param name="doc"></param>
         public void Clear(RhinoDoc doc)
@@ -87,7 +87,7 @@ namespace MitaRex.StoneSetting.Sieve
         }
 
         /// <summary>
-        /// Обновляет слой для всех объектов, содержащихся в сите
+        /// Moves the stone's circle, hatch and text to the given layer.
         /// </summary>
         public void UpdateLayer(RhinoDoc doc, int layerIndex)
         {
@@ -156,7 +156,7 @@ namespace MitaRex.StoneSetting.Sieve
         }
 
         /// <summary>
-        /// Изменение содержания пользовательского ввода
+        /// Changes the stone's text.
         /// </summary>
         public void ChangeText(RhinoDoc doc, string text)
         {
@@ -175,7 +175,7 @@ namespace MitaRex.StoneSetting.Sieve
 
                     int oldLength = oldTextEntity.PlainText.Length;
 
-                    double newTextHeightFactor = (double)oldLength / (double)text.Length;
+                    double newTextHeightFactor = (double)oldLength / text.Length;
 
                     if (oldLength == 1)
                     {
@@ -242,7 +242,7 @@ namespace MitaRex.StoneSetting.Sieve
         }
 
         /// <summary>
-        /// Проверяет, находится ли заданный Guid в текущем ситечке
+        /// Checks whether the given Guid is the stone's circle, hatch or text.
         /// </summary>
         public bool IsIn(Guid id)
         {
@@ -257,7 +257,7 @@ namespace MitaRex.StoneSetting.Sieve
         }
 
         /// <summary>
-        /// Проверка на корректность текущего сита
+        /// Checks that the stone has its circle and hatch, and a valid text if any.
         /// </summary>
         public bool IsValid(RhinoDoc doc)
         {
