@@ -79,9 +79,9 @@ namespace S3D_Sieve
             {
                 if (e.ColumnIndex == 1)
                 {
-                    decimal dm = (decimal)this.dataGridView1.Rows[e.RowIndex].Cells[1].Value;
-                    SieveRow sc = this.Sieve.Sieve(dm);
-                    CurrDiam = sc.Diameter;
+                    decimal diameter = (decimal)this.dataGridView1.Rows[e.RowIndex].Cells[1].Value;
+                    SieveRow row = this.Sieve.Sieve(diameter);
+                    CurrDiam = row.Diameter;
                 }
             }
             catch (Exception ex)

@@ -27,8 +27,8 @@ namespace MitaRex.StoneSetting.Sieve
         {
             List<string> nameList = new List<string>();
 
-            foreach (MenuGroup layer in this)
-                nameList.AddRange(layer.GetItemNames());
+            foreach (MenuGroup group in this)
+                nameList.AddRange(group.GetItemNames());
 
             return nameList;
         }

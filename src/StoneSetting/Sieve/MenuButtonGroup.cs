@@ -11,7 +11,7 @@ namespace MitaRex.StoneSetting.Sieve
         /// <summary>
         /// Creates a new MenuButtonGroup and hooks into its GroupChanged event.
         /// </summary>
-        public MenuButtonGroup() : base() { GroupChanged += new EventHandler<GroupChangedEventArgs>(MouseButtonGroup_DisableSelection); }
+        public MenuButtonGroup() : base() { GroupChanged += MenuButtonGroup_DisableSelection; }
 
         /// <summary>
         /// Creates a new MenuButtonGroup and hooks into its GroupChanged event.  Creates
@@ -20,7 +20,7 @@ namespace MitaRex.StoneSetting.Sieve
         /// <param name="names">A list of strings.</param>
         /// <param name="lineBreak">Determine if a line break is added at the end of this list.</param>
         public MenuButtonGroup(List<string> names, bool lineBreak = true) : base(names, lineBreak)
-        { GroupChanged += new EventHandler<GroupChangedEventArgs>(MouseButtonGroup_DisableSelection); }
+        { GroupChanged += MenuButtonGroup_DisableSelection; }
 
         /// <summary>
         /// Creates a new MenuButtonGroup and hooks into its GroupChanged event.  Allows
@@ -31,8 +31,8 @@ namespace MitaRex.StoneSetting.Sieve
         /// <param name="lineBreak">Determine if a line break is added at the end of this list.</param>
         public MenuButtonGroup(List<string> names, List<int> modes, bool lineBreak = true) : base(names, modes, lineBreak)
         {
-            GroupChanged += new EventHandler<GroupChangedEventArgs>(MouseButtonGroup_DisableSelection);
-            MouseButtonGroup_DisableSelection(this, new GroupChangedEventArgs { Group = this });
+            GroupChanged += MenuButtonGroup_DisableSelection;
+            MenuButtonGroup_DisableSelection(this, new GroupChangedEventArgs { Group = this });
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace MitaRex.StoneSetting.Sieve
                 this[index].Mode = this[index].Mode == 0 ? 1 : 0;
         }
 
-        private void MouseButtonGroup_DisableSelection(object sender, GroupChangedEventArgs e)
+        private void MenuButtonGroup_DisableSelection(object sender, GroupChangedEventArgs e)
         {
             foreach (MenuObject m in e.Group)
             {

@@ -19,8 +19,8 @@ namespace MitaRex.StoneSetting.Sieve
         /// </summary>
         public MenuSingleSelectionGroup() : base()
         {
-            ItemSelecting += new EventHandler<GroupSelectedEventArgs>(MouseSingleSelectionGroup_ItemSelecting);
-            ItemSelected += new EventHandler<GroupSelectedEventArgs>(MouseSingleSelectionGroup_ItemSelected);
+            ItemSelecting += MenuSingleSelectionGroup_ItemSelecting;
+            ItemSelected += MenuSingleSelectionGroup_ItemSelected;
         }
 
         /// <summary>
@@ -31,8 +31,8 @@ namespace MitaRex.StoneSetting.Sieve
         /// <param name="lineBreak">Determine if a line break is added at the end of this list.</param>
         public MenuSingleSelectionGroup(List<string> names, bool selectionRequired, bool lineBreak = true) : base(names, lineBreak)
         {
-            ItemSelecting += new EventHandler<GroupSelectedEventArgs>(MouseSingleSelectionGroup_ItemSelecting);
-            ItemSelected += new EventHandler<GroupSelectedEventArgs>(MouseSingleSelectionGroup_ItemSelected);
+            ItemSelecting += MenuSingleSelectionGroup_ItemSelecting;
+            ItemSelected += MenuSingleSelectionGroup_ItemSelected;
             SelectionRequired = selectionRequired;
 
             if (SelectionRequired)
@@ -48,8 +48,8 @@ namespace MitaRex.StoneSetting.Sieve
         /// <param name="lineBreak">Determine if a line break is added at the end of this list.</param>
         public MenuSingleSelectionGroup(List<string> names, bool selectionRequired, List<int> modes, bool lineBreak = true) : base(names, modes, lineBreak)
         {
-            ItemSelecting += new EventHandler<GroupSelectedEventArgs>(MouseSingleSelectionGroup_ItemSelecting);
-            ItemSelected += new EventHandler<GroupSelectedEventArgs>(MouseSingleSelectionGroup_ItemSelected);
+            ItemSelecting += MenuSingleSelectionGroup_ItemSelecting;
+            ItemSelected += MenuSingleSelectionGroup_ItemSelected;
             SelectionRequired = selectionRequired;
 
             if (SelectionRequired && !IsSelected())
@@ -83,7 +83,7 @@ namespace MitaRex.StoneSetting.Sieve
             return IndexOf(this.FirstOrDefault(o => o.Mode == 2 || o.Mode == 3));
         }
 
-        private void MouseSingleSelectionGroup_ItemSelected(object sender, GroupSelectedEventArgs e)
+        private void MenuSingleSelectionGroup_ItemSelected(object sender, GroupSelectedEventArgs e)
         {
             while (this.Where(m => m.Mode == 2 || m.Mode == 3).Count() > 1)
             {
@@ -100,7 +100,7 @@ namespace MitaRex.StoneSetting.Sieve
             }
         }
 
-        private void MouseSingleSelectionGroup_ItemSelecting(object sender, GroupSelectedEventArgs e)
+        private void MenuSingleSelectionGroup_ItemSelecting(object sender, GroupSelectedEventArgs e)
         {
             MenuObject temp = this.FirstOrDefault(m => m.Mode == 2 || m.Mode == 3);
 
