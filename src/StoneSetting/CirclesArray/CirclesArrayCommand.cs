@@ -264,7 +264,7 @@ namespace MitaRex.StoneSetting.CirclesArray
         /// <param name="pt"></param>
         /// <param name="diam"></param>
         /// <returns></returns>
-        private Circle drawcircle(Point3d pt, double diam)
+        private Circle CircleNormalToSurface(Point3d pt, double diam)
         {
             Vector3d normal = Vector3d.Unset;
 
@@ -282,7 +282,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                 double u = 0;
                 double v = 0;
                 ComponentIndex ci = new ComponentIndex();
-                Point3d spt; // closet point on srf
+                Point3d spt; // closest point on srf
                 double maximumDistance = 0.0; // maximum distance, undefined case
                 Vector3d ptNormal;
 
@@ -454,7 +454,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                 for (int i = 0; i < lstpt.Count; i++)
                 {
                     //**** calcolo vettore normale***      
-                    ptnormal = ismesh ? drawcircle(lstpt[i], 1).Normal : FindNormal(brep, lstpt[i], crv);
+                    ptnormal = ismesh ? CircleNormalToSurface(lstpt[i], 1).Normal : FindNormal(brep, lstpt[i], crv);
 
                     //*** fine calcolo vettore normale***
                     Plane pn = new Plane(lstpt[i], ptnormal);
@@ -492,7 +492,7 @@ namespace MitaRex.StoneSetting.CirclesArray
             ComponentIndex ci = new ComponentIndex();
             double u = 0;
             double v = 0;
-            Point3d spt; // closet point on srf
+            Point3d spt; // closest point on srf
             double maximumDistance = 0.2; // maximum distance
             Vector3d ptnormal;
 
@@ -529,7 +529,7 @@ namespace MitaRex.StoneSetting.CirclesArray
             ComponentIndex ci = new ComponentIndex();
             double u = 0;
             double v = 0;
-            Point3d spt; // closet point on srf
+            Point3d spt; // closest point on srf
             brep.ClosestPoint(pt, out spt, out ci, out u, out v, 0, out normal);
 
             return new Circle(new Plane(pt, normal), diam / 2);
@@ -692,7 +692,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                     }
 
                     double ps = average_diam / (numdiv + 2);
-                    lst_circle.Add(drawcircle(child0.PointAtStart, D_stone));
+                    lst_circle.Add(CircleNormalToSurface(child0.PointAtStart, D_stone));
 
                     double diamtemp = D_stone + ps;
 
@@ -703,7 +703,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                     {
                         return;
                     }
-                    lst_circle.Add(drawcircle(newpt, diamtemp));
+                    lst_circle.Add(CircleNormalToSurface(newpt, diamtemp));
 
                     for (int i = 0; i < numdiv - 1; i++)
                     {
@@ -714,7 +714,7 @@ namespace MitaRex.StoneSetting.CirclesArray
 
                         newpt = GetCircleCenter(thechord, diamtemp, newpt);
                         if (newpt == Point3d.Unset) continue;
-                        lst_circle.Add(drawcircle(newpt, diamtemp));
+                        lst_circle.Add(CircleNormalToSurface(newpt, diamtemp));
                     }
                     diamtemp = diamtemp + ps;
                 }
