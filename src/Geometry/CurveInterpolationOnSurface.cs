@@ -208,6 +208,7 @@ namespace MitaRex.Geometry
                         {
                             var curvealteration = new InterpolationOnSurfaceGetPoint(FeatureId, isPolyline);
                         }
+                        CurrentDocument.Objects.Unlock(_CurrentId, true);
                     }
                 }
             }

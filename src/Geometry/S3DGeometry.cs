@@ -92,7 +92,7 @@ namespace MitaRex.Geometry
                     Point3d[] pts;
                     if (curve.DivideByCount(divisions, true, out pts) == null) return null;
                     points_cloud.AddRange(pts);
-                    points_cloud.Add(curve.PointAtEnd);
+                    if (curve.IsClosed) points_cloud.Add(curve.PointAtEnd);
                     var temp_points = new List<Point3d>();
                     if (surface is Surface)
                     {

@@ -153,6 +153,9 @@ namespace Rhino.DocObjects.Tables
         /// <summary>Locks an object (nothing is picked with the mouse here).</summary>
         public bool Lock(Guid objectId, bool ignoreLayerMode) => FindId(objectId) != null;
 
+        /// <summary>Unlocks an object.</summary>
+        public bool Unlock(Guid objectId, bool ignoreLayerMode) => FindId(objectId) != null;
+
         /// <summary>Unselects every object; returns how many were selected (none are kept selected here).</summary>
         public int UnselectAll() => 0;
 

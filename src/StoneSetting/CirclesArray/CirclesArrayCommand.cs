@@ -98,6 +98,7 @@ namespace MitaRex.StoneSetting.CirclesArray
                     }
                     RhinoDoc.ActiveDoc.Views.Redraw();
                 }
+                _Gp.Dispose();
 
                 return Result.Success;
             }
@@ -287,7 +288,13 @@ namespace MitaRex.StoneSetting.CirclesArray
                 Vector3d ptNormal;
 
                 m_brep.ClosestPoint(pt, out spt, out ci, out u, out v, maximumDistance, out ptNormal);
-                normal = m_brep.Faces[ci.Index].NormalAt(u, v);
+                int faceIndex = ci.Index;
+                if (ci.ComponentIndexType == ComponentIndexType.BrepEdge)
+                {
+                    faceIndex = m_brep.Edges[ci.Index].AdjacentFaces()[0];
+                    m_brep.Faces[faceIndex].ClosestPoint(pt, out u, out v);
+                }
+                normal = m_brep.Faces[faceIndex].NormalAt(u, v);
             }
 
             return new Circle(new Plane(pt, normal), diam / 2);
