@@ -51,6 +51,7 @@ namespace MitaRex.StoneSetting.Sieve
             ItemSelecting += MenuSingleSelectionGroup_ItemSelecting;
             ItemSelected += MenuSingleSelectionGroup_ItemSelected;
             SelectionRequired = selectionRequired;
+            MenuSingleSelectionGroup_ItemSelected(this, null);
 
             if (SelectionRequired && !IsSelected())
                 Select(0);
