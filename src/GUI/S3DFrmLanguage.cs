@@ -29,6 +29,7 @@ namespace MitaRex.GUI
                 {
                     S3dFrmLanguage translatorForm = Activator.CreateInstance(type) as S3dFrmLanguage;
                     translatorForm.SetCaptionControlValue(translatorForm);
+                    translatorForm.Dispose();
                 }
             }
 
