@@ -52,9 +52,6 @@ namespace MitaRex.StoneSetting.Sieve
             ItemSelected += MenuSingleSelectionGroup_ItemSelected;
             SelectionRequired = selectionRequired;
             MenuSingleSelectionGroup_ItemSelected(this, null);
-
-            if (SelectionRequired && !IsSelected())
-                Select(0);
         }
 
         /// <summary>
